@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using System.IO.Ports;
-using ZylSerialPort;
+using ZylSoft.Serial;
 
 namespace IXVOTEC.IXVOTEC
 {

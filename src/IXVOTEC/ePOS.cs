@@ -2425,10 +2425,10 @@ namespace IXVOTEC.IXVOTEC
 
                 serialPort.Port = SerialCommPort.Custom;
                 serialPort.CustomPortName =  RegistryHandler.dllSettings.comPortName;
-                serialPort.BaudRate = SerialBaudRate.br115200;
+                serialPort.BaudRate = SerialBaudRate.Baud115200;
                 serialPort.ParityBits = SerialParityBits.None;
-                serialPort.StopBits = SerialStopBits.sb1Bit;
-                serialPort.DataWidth = SerialDataWidth.dw8Bits;
+                serialPort.StopBits = SerialStopBits.One;
+                serialPort.DataWidth = SerialDataWidth.Eight;
 
                 serialPort.Open();
                 bool isOpen = serialPort.IsConnected();

@@ -7,53 +7,53 @@ namespace IXVOTEC.IXVOTEC
     /// </summary>
     public interface ePOSDLL
     {
-        bool JALRERA_SetConfiguration();
+        bool PAX_SetConfiguration();
 
-        bool JALRERA_Configuration();
+        bool PAX_Configuration();
 
-        bool JALRERA_Initialisation();
+        bool PAX_Initialisation();
 
-        bool JALRERA_Sale();
+        bool PAX_Sale();
 
-        bool JALRERA_SaleWithTip();
+        bool PAX_SaleWithTip();
 
-        bool JALRERA_PreReceipt();
+        bool PAX_PreReceipt();
 
-        bool JALRERA_TipAdjust();
+        bool PAX_TipAdjust();
 
-        bool JALRERA_Preauth();
+        bool PAX_Preauth();
 
-        bool JALRERA_PreauthCompletion();
+        bool PAX_PreauthCompletion();
 
-        bool JALRERA_Refund();
+        bool PAX_Refund();
 
-        bool JALRERA_Void();
+        bool PAX_Void();
 
-        bool JALRERA_Settle();
+        bool PAX_Settle();
 
-        bool JALRERA_Restart();
+        bool PAX_Restart();
 
-        bool JALRERA_DownloadApp();
+        bool PAX_DownloadApp();
 
-        bool JALRERA_DownloadParam();
+        bool PAX_DownloadParam();
 
-        bool JALRERA_DownloadADK();
+        bool PAX_DownloadADK();
 
-        bool JALRERA_DownloadTPK();
+        bool PAX_DownloadTPK();
 
-        bool JALRERA_SyncTMS();
+        bool PAX_SyncTMS();
 
-        bool JALRERA_GenericFunction();
+        bool PAX_GenericFunction();
 
-        bool JALRERA_GetVersion();
+        bool PAX_GetVersion();
 
-        bool JALRERA_LastReceipt();
+        bool PAX_LastReceipt();
 
-        bool JALRERA_DuplicateReceipt();
+        bool PAX_DuplicateReceipt();
 
-        bool JALRERA_ManualAuth();
+        bool PAX_ManualAuth();
 
-        bool JALRERA_DetailReport();
+        bool PAX_DetailReport();
 
         #region v2.0.0.2
 
@@ -67,39 +67,39 @@ namespace IXVOTEC.IXVOTEC
         /// </summary>
         string GetVariable(int I);
 
-        bool JALRERA_DoTransaction();
+        bool PAX_DoTransaction();
 
-        bool JALRERA_SignOn();
+        bool PAX_SignOn();
 
-        bool JALRERA_SignOff();
+        bool PAX_SignOff();
 
-        bool JALRERA_Echo();
+        bool PAX_Echo();
 
-        bool JALRERA_TxnInquiry();
+        bool PAX_TxnInquiry();
 
         /// <summary>
         /// The result of the transaction comes back as text, not as the bool returned by the
         /// operation.
         /// </summary>
-        string JALRERA_GetTransactionResult();
+        string PAX_GetTransactionResult();
 
         #endregion
 
         #region v2.0.0.3
 
-        bool JALRERA_DetailReportWithResponse();
+        bool PAX_DetailReportWithResponse();
 
-        bool JALRERA_DetailReportPrintOnly();
+        bool PAX_DetailReportPrintOnly();
 
-        bool JALRERA_SummaryReportWithResponse();
+        bool PAX_SummaryReportWithResponse();
 
         #endregion
 
         #region v2.0.0.5
 
-        bool JALRERA_LastTransactionWithResponse();
+        bool PAX_LastTransactionWithResponse();
 
-        bool JALRERA_ClearBuffer();
+        bool PAX_ClearBuffer();
 
         #endregion
     }

@@ -2645,9 +2645,9 @@ namespace IXVOTEC.JAVA
                     return false;
                 }
 
-                serialPort.Port = SerialCommPort.User;
+                serialPort.Port = SerialCommPort.Custom;
                 serialPort.CustomPortName = RegistryHandler.dllSettings.comPortName;
-                serialPort.BaudRate = SerialBaudRate.Rate115200;
+                serialPort.BaudRate = SerialBaudRate.Baud115200;
                 serialPort.ParityBits = SerialParityBits.None;
                 serialPort.StopBits = SerialStopBits.One;
                 serialPort.DataWidth = SerialDataWidth.Eight;
