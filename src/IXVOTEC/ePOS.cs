@@ -3078,7 +3078,7 @@ namespace IXVOTEC.IXVOTEC
 
 
                 handleFormatData(sbBuilder, buildTag(responseType, "ResponseCode", "1"));
-                handleFormatData(sbBuilder, buildTag(responseType, "ResponseDesc", ex.Message));
+                handleFormatData(sbBuilder, buildTag(responseType, "ResponseDesc", ex.Message, true));
 
                 switch (responseType)
                 {
