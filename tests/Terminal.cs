@@ -38,7 +38,12 @@ namespace IXVOTEC.Tests
                 StartInfo = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PaxTerminal.exe") + "\" COM7 " + SaleHold)
                 { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Folder }
             };
-            process.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("Terminal ready")) ready.Set(); };
+            process.OutputDataReceived += (sender, e) =>
+            {
+                if (e.Data == null) return;
+                File.AppendAllText(Path.Combine(Folder, "terminal.log"), e.Data + "\n");
+                if (e.Data.StartsWith("Terminal ready")) ready.Set();
+            };
             process.Start();
             process.BeginOutputReadLine();
             Assert.True(ready.Wait(30000), "terminal stand-in did not start");

@@ -175,7 +175,11 @@ namespace PaxTerminal
                     .Concat(data).Concat(new byte[] { ETX, lrc }).ToArray();
                 Thread.Sleep(100);
                 port.SendByteArray(frame);
-                NextMessage(5000);
+                Console.WriteLine("  answer " + answer.Text(ResponseMsg));
+                // The library may drop its ACK unsent when it clears its output for the next request: a frame that
+                // comes instead is that request.
+                byte[] reply = NextMessage(5000);
+                if (reply != null && reply.Length > 1) pending.InsertRange(0, reply);
             }
         }
 
