@@ -79,7 +79,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("Transaction Amount Missing", pos.GetVariable(11));
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void SetConfigurationIsReadBackByInitialisation(string kind)
         {
             Open(kind, "XML", true);
@@ -89,7 +89,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("APPROVED", answer.Element("ResponseDesc").Value);
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void Sales(string kind)
         {
             Open(kind);
@@ -107,7 +107,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("SALE WITH TIP", Json(pos.Result()).Element("TrxrequiredField").Value);
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void PreReceiptAndCompletion(string kind)
         {
             Open(kind);
@@ -121,7 +121,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("PRE-RECEIPT COMPLETION", Json(pos.Result()).Element("TrxrequiredField").Value);
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void TipAdjust(string kind)
         {
             Open(kind);
@@ -133,7 +133,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("900", pos.Get(2));
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void PreauthAndCompletion(string kind)
         {
             Open(kind);
@@ -148,7 +148,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("PRE-AUTH COMPLETION", Json(pos.Result()).Element("TrxrequiredField").Value);
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void Refunds(string kind)
         {
             Open(kind);
@@ -163,7 +163,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("ORD2", answer.Element("OrderId").Value);
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void VoidOfAKnownInvoiceOnly(string kind)
         {
             Open(kind);
@@ -177,7 +177,7 @@ namespace IXVOTEC.Tests
             Declined("Void", "INVOICE NOT FOUND");
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void ManualAuth(string kind)
         {
             Open(kind);
@@ -188,7 +188,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("2901", pos.Get(39));
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void DoTransactionAndTxnInquiry(string kind)
         {
             Open(kind);
@@ -205,7 +205,7 @@ namespace IXVOTEC.Tests
             Declined("TxnInquiry", "TRANSACTION NOT FOUND");
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void CancelTransaction(string kind)
         {
             Open(kind);
@@ -223,7 +223,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("TRANSACTION CANCELLED", pos.Get(11));
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void SettleGivesTheBatchTotals(string kind)
         {
             Open(kind);
@@ -239,7 +239,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("", pos.Get(19));
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void HostSession(string kind)
         {
             Open(kind);
@@ -251,7 +251,7 @@ namespace IXVOTEC.Tests
             }
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void TerminalMaintenance(string kind)
         {
             Open(kind);
@@ -259,7 +259,7 @@ namespace IXVOTEC.Tests
                 Approved(operation);
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void GenericFunction(string kind)
         {
             Open(kind);
@@ -269,7 +269,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("G5", pos.Get(37));
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void GetVersion(string kind)
         {
             Open(kind);
@@ -277,7 +277,7 @@ namespace IXVOTEC.Tests
             Assert.Equal(new[] { "1.0.0", "PAXOS 1.0", "EMV 4.3" }, new[] { 41, 42, 43 }.Select(pos.Get));
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void Receipts(string kind)
         {
             Open(kind);
@@ -293,7 +293,7 @@ namespace IXVOTEC.Tests
             Declined("DuplicateReceipt", "INVOICE NOT FOUND");
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void DetailReports(string kind)
         {
             Open(kind);
@@ -309,7 +309,7 @@ namespace IXVOTEC.Tests
             Assert.Equal(new[] { "210", "220" }, items.Select(i => i.Element("TrxAmount").Value));
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void SummaryReport(string kind)
         {
             Open(kind);
@@ -325,7 +325,7 @@ namespace IXVOTEC.Tests
             Assert.Equal(new[] { "000000000500", "000000000200", "000000000300" }, new[] { "Debit", "Credit", "NetTotal" }.Select(n => totals.Element(n).Value));
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void LastTransactionWithResponse(string kind)
         {
             Open(kind);
@@ -335,7 +335,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("INV018", pos.Get(1));
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void TransactionResultFormats(string kind)
         {
             Open(kind, "DATA", true);
@@ -358,7 +358,7 @@ namespace IXVOTEC.Tests
             Assert.DoesNotMatch(",\\s*}", pos.Result());
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void ClearBufferAndDispose(string kind)
         {
             Open(kind);
@@ -368,7 +368,7 @@ namespace IXVOTEC.Tests
             Sale("INV022", "170");
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void TraceLog(string kind)
         {
             Open(kind);
@@ -378,7 +378,7 @@ namespace IXVOTEC.Tests
             Assert.Contains("INV023", log);
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static")]
         public void MirrorMode(string kind)
         {
             Open(kind, mirrorOff: false);
@@ -388,7 +388,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("APPROVED", mirrored);
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void RequiredFieldErrors(string kind)
         {
             Open(kind);
@@ -403,7 +403,7 @@ namespace IXVOTEC.Tests
             Assert.Equal("Invalid Card number", pos.Get(11));
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void ConfiguredPortMissing(string kind)
         {
             pos = new Caller(kind);
@@ -413,7 +413,7 @@ namespace IXVOTEC.Tests
             Assert.False(pos.Run("Sale"));
         }
 
-        [Theory, InlineData("ePOS")]
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void NoAckFromTerminal(string kind)
         {
             Open(kind);

@@ -673,7 +673,7 @@ namespace IXVOTEC.IXVOTEC
 
 		private static void clearFields(List<RequiredFielsStruct> fieldsToCheck)
 		{
-			List<RequiredFielsStruct> clearOut = buildFullList().Except(fieldsToCheck).ToList();
+			List<RequiredFielsStruct> clearOut = buildFullList().Where(f => !fieldsToCheck.Any(c => c.requiredField == f.requiredField)).ToList();
 			foreach (var i in clearOut)
 			{
 				switch (i.requiredField)
@@ -1271,17 +1271,20 @@ namespace IXVOTEC.IXVOTEC
 						break;
 				}
 
+				string trxDate = string.Empty;
 				string trxTime = string.Empty;
 				try
 				{
+					trxDate = PAX_TxnDateTime.Substring(6, 2) + PAX_TxnDateTime.Substring(4, 2) + PAX_TxnDateTime.Substring(0, 4);
 					trxTime = PAX_TxnDateTime.Substring(8, 6);
 				}
 				catch (Exception)
 				{
+					trxDate = string.Empty;
 					trxTime = string.Empty;
 				}
 
-				handleFormatData(response, buildTag(responseType, "TrxDate", null));
+				handleFormatData(response, buildTag(responseType, "TrxDate", trxDate));
 				handleFormatData(response, buildTag(responseType, "TrxTime", trxTime));
 
 				bool isDetailReport = paxControlFlags.lastUsedTransaction == "PAX_DetailReportWithResponse";
@@ -1829,10 +1832,12 @@ namespace IXVOTEC.IXVOTEC
 								buildTransactionRequestFields(ref index, dataToSend, VAR_TerminalIndex, PAX_TerminalIndex);
 								break;
 							case RequiredFields.rrn:
+								if (string.IsNullOrEmpty(PAX_RRN)) continue;
 								tmpData = PAX_RRN.Trim().PadLeft(12, '0');
 								buildTransactionRequestFields(ref index, dataToSend, VAR_RRN, PAX_RRN);
 								break;
 							case RequiredFields.terminalInvoice:
+								if (string.IsNullOrEmpty(PAX_PosInvoice)) continue;
 								tmpData = PAX_PosInvoice.Trim().PadLeft(6, '0');
 								buildTransactionRequestFields(ref index, dataToSend, VAR_PosInvoice, tmpData, false, true);
 								break;
@@ -2412,6 +2417,10 @@ namespace IXVOTEC.IXVOTEC
 					if (!isFinalMessageFlag)
 					{
 						paxControlFlags.isFinalMessage = true;
+					}
+					else if (!RegistryHandler.dllSettings.turnOffMirrorMode && dataReceived != null)
+					{
+						dataReceived(null, new dataReceivedEventArgs { data = PAX_ResponseMsg, errorCode = "0", fulldata = PAX_GetTransactionResult() });
 					}
 					paxControlFlags.isProcessingRspOver = true;
 

@@ -1555,11 +1555,13 @@ namespace IXVOTEC.JAVA
                             break;
 
                         case RequiredFields.rrn:
+                            if (string.IsNullOrEmpty(PAX_RRN)) continue;
                             temporaryValue = PAX_RRN.Trim().PadLeft(12, '0');
                             buildTransactionRequestFields(ref lengthIndex, transArray, VAR_RRN, PAX_RRN); //For PAX, pass the value with out '0' padding
                             break;
 
                         case RequiredFields.terminalInvoice:
+                            if (string.IsNullOrEmpty(PAX_PosInvoice)) continue;
                             temporaryValue = PAX_PosInvoice.Trim().PadLeft(6, '0');
                             buildTransactionRequestFields(ref lengthIndex, transArray, VAR_PosInvoice, temporaryValue, false, true);
                             break;
@@ -2263,7 +2265,7 @@ namespace IXVOTEC.JAVA
 
         private static void clearFields(List<RequiredFielsStruct> fieldsToCheck)
         {
-            var result = buildFullList().Except(fieldsToCheck).ToList();
+            var result = buildFullList().Where(f => !fieldsToCheck.Any(c => c.requiredField == f.requiredField)).ToList();
 
             foreach (RequiredFielsStruct data in result)
             {
@@ -2512,7 +2514,7 @@ namespace IXVOTEC.JAVA
         private static string calculateSign(string MacData)
         {
             byte[] IV = new byte[0x08];
-            byte[] key = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 }; // placeholder: terminal signing key
+            byte[] key = new byte[] { 0x01, 0x23, 0x45, 0x67, 0x89, 0xAB, 0xCD, 0xEF };
 
             DESCryptoServiceProvider myDES = new DESCryptoServiceProvider();
             ICryptoTransform desCipher;
