@@ -219,7 +219,10 @@ namespace IXVOTEC
 
             bool blRetVal = RegistryHandler.saveRegistryValues(tempSettings);
             if (blRetVal)
+            {
                 MessageBox.Show("Successfully Saved Settings !!!");
+                DialogResult = DialogResult.OK;
+            }
 
 
             // Closes whether or not the save succeeded; the message appears only on success.

@@ -64,13 +64,13 @@ namespace IXVOTEC.JAVA
             // 
             this.lblComPort.Location = new System.Drawing.Point(12, 15);
             this.lblComPort.Name = "lblComPort";
-            this.lblComPort.Size = new System.Drawing.Size(140, 20);
+            this.lblComPort.Size = new System.Drawing.Size(155, 20);
             this.lblComPort.Text = "Com Port :";
             // 
             // cmbComPort
             // 
             this.cmbComPort.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.cmbComPort.Location = new System.Drawing.Point(160, 12);
+            this.cmbComPort.Location = new System.Drawing.Point(170, 12);
             this.cmbComPort.Name = "cmbComPort";
             this.cmbComPort.Size = new System.Drawing.Size(200, 21);
             this.cmbComPort.TabIndex = 0;
@@ -79,12 +79,12 @@ namespace IXVOTEC.JAVA
             // 
             this.lblAckTimeout.Location = new System.Drawing.Point(12, 45);
             this.lblAckTimeout.Name = "lblAckTimeout";
-            this.lblAckTimeout.Size = new System.Drawing.Size(140, 20);
+            this.lblAckTimeout.Size = new System.Drawing.Size(155, 20);
             this.lblAckTimeout.Text = "ACK Timeout (Sec) :";
             // 
             // txtAckTimeout
             // 
-            this.txtAckTimeout.Location = new System.Drawing.Point(160, 42);
+            this.txtAckTimeout.Location = new System.Drawing.Point(170, 42);
             this.txtAckTimeout.Name = "txtAckTimeout";
             this.txtAckTimeout.Size = new System.Drawing.Size(200, 20);
             this.txtAckTimeout.TabIndex = 1;
@@ -93,12 +93,12 @@ namespace IXVOTEC.JAVA
             // 
             this.lblTxnTimeout.Location = new System.Drawing.Point(12, 75);
             this.lblTxnTimeout.Name = "lblTxnTimeout";
-            this.lblTxnTimeout.Size = new System.Drawing.Size(140, 20);
+            this.lblTxnTimeout.Size = new System.Drawing.Size(155, 20);
             this.lblTxnTimeout.Text = "Transcation Timeout (Sec) :";
             // 
             // txtTxnTimeout
             // 
-            this.txtTxnTimeout.Location = new System.Drawing.Point(160, 72);
+            this.txtTxnTimeout.Location = new System.Drawing.Point(170, 72);
             this.txtTxnTimeout.Name = "txtTxnTimeout";
             this.txtTxnTimeout.Size = new System.Drawing.Size(200, 20);
             this.txtTxnTimeout.TabIndex = 2;
@@ -107,12 +107,12 @@ namespace IXVOTEC.JAVA
             // 
             this.lblSettleTimeout.Location = new System.Drawing.Point(12, 105);
             this.lblSettleTimeout.Name = "lblSettleTimeout";
-            this.lblSettleTimeout.Size = new System.Drawing.Size(140, 20);
+            this.lblSettleTimeout.Size = new System.Drawing.Size(155, 20);
             this.lblSettleTimeout.Text = "TMS Timeout (Sec) :";
             // 
             // txtSettleTimeout
             // 
-            this.txtSettleTimeout.Location = new System.Drawing.Point(160, 102);
+            this.txtSettleTimeout.Location = new System.Drawing.Point(170, 102);
             this.txtSettleTimeout.Name = "txtSettleTimeout";
             this.txtSettleTimeout.Size = new System.Drawing.Size(200, 20);
             this.txtSettleTimeout.TabIndex = 3;
@@ -121,7 +121,7 @@ namespace IXVOTEC.JAVA
             // 
             this.lblOutputFormat.Location = new System.Drawing.Point(12, 135);
             this.lblOutputFormat.Name = "lblOutputFormat";
-            this.lblOutputFormat.Size = new System.Drawing.Size(140, 20);
+            this.lblOutputFormat.Size = new System.Drawing.Size(155, 20);
             this.lblOutputFormat.Text = "Output Value :";
             // 
             // cmbOutputFromat
@@ -131,7 +131,7 @@ namespace IXVOTEC.JAVA
             "DATA",
             "XML",
             "JSON"});
-            this.cmbOutputFromat.Location = new System.Drawing.Point(160, 132);
+            this.cmbOutputFromat.Location = new System.Drawing.Point(170, 132);
             this.cmbOutputFromat.Name = "cmbOutputFromat";
             this.cmbOutputFromat.Size = new System.Drawing.Size(200, 21);
             this.cmbOutputFromat.TabIndex = 4;
@@ -140,19 +140,19 @@ namespace IXVOTEC.JAVA
             // 
             this.lblLogPath.Location = new System.Drawing.Point(12, 165);
             this.lblLogPath.Name = "lblLogPath";
-            this.lblLogPath.Size = new System.Drawing.Size(140, 20);
+            this.lblLogPath.Size = new System.Drawing.Size(155, 20);
             this.lblLogPath.Text = "Log Path :";
             // 
             // txtLogPath
             // 
-            this.txtLogPath.Location = new System.Drawing.Point(160, 162);
+            this.txtLogPath.Location = new System.Drawing.Point(170, 162);
             this.txtLogPath.Name = "txtLogPath";
             this.txtLogPath.Size = new System.Drawing.Size(200, 20);
             this.txtLogPath.TabIndex = 5;
             // 
             // chkLogCaptureFlag
             // 
-            this.chkLogCaptureFlag.Location = new System.Drawing.Point(160, 190);
+            this.chkLogCaptureFlag.Location = new System.Drawing.Point(170, 190);
             this.chkLogCaptureFlag.Name = "chkLogCaptureFlag";
             this.chkLogCaptureFlag.Size = new System.Drawing.Size(200, 20);
             this.chkLogCaptureFlag.TabIndex = 6;
@@ -160,7 +160,7 @@ namespace IXVOTEC.JAVA
             // 
             // chkTurnOffMirrorMode
             // 
-            this.chkTurnOffMirrorMode.Location = new System.Drawing.Point(160, 215);
+            this.chkTurnOffMirrorMode.Location = new System.Drawing.Point(170, 215);
             this.chkTurnOffMirrorMode.Name = "chkTurnOffMirrorMode";
             this.chkTurnOffMirrorMode.Size = new System.Drawing.Size(200, 20);
             this.chkTurnOffMirrorMode.TabIndex = 7;
@@ -168,7 +168,7 @@ namespace IXVOTEC.JAVA
             // 
             // chckFormatOutput
             // 
-            this.chckFormatOutput.Location = new System.Drawing.Point(160, 240);
+            this.chckFormatOutput.Location = new System.Drawing.Point(170, 240);
             this.chckFormatOutput.Name = "chckFormatOutput";
             this.chckFormatOutput.Size = new System.Drawing.Size(200, 20);
             this.chckFormatOutput.TabIndex = 8;
@@ -176,7 +176,7 @@ namespace IXVOTEC.JAVA
             // 
             // chkTurnBluetooth
             // 
-            this.chkTurnBluetooth.Location = new System.Drawing.Point(160, 265);
+            this.chkTurnBluetooth.Location = new System.Drawing.Point(170, 265);
             this.chkTurnBluetooth.Name = "chkTurnBluetooth";
             this.chkTurnBluetooth.Size = new System.Drawing.Size(200, 20);
             this.chkTurnBluetooth.TabIndex = 9;
@@ -186,19 +186,19 @@ namespace IXVOTEC.JAVA
             // 
             this.lblBluetoothDevice.Location = new System.Drawing.Point(12, 293);
             this.lblBluetoothDevice.Name = "lblBluetoothDevice";
-            this.lblBluetoothDevice.Size = new System.Drawing.Size(140, 20);
+            this.lblBluetoothDevice.Size = new System.Drawing.Size(155, 20);
             this.lblBluetoothDevice.Text = "Bluetooth Device :";
             // 
             // cmbBluetoothDevice
             // 
-            this.cmbBluetoothDevice.Location = new System.Drawing.Point(160, 290);
+            this.cmbBluetoothDevice.Location = new System.Drawing.Point(170, 290);
             this.cmbBluetoothDevice.Name = "cmbBluetoothDevice";
             this.cmbBluetoothDevice.Size = new System.Drawing.Size(200, 21);
             this.cmbBluetoothDevice.TabIndex = 10;
             // 
             // btnOK
             // 
-            this.btnOK.Location = new System.Drawing.Point(160, 325);
+            this.btnOK.Location = new System.Drawing.Point(170, 325);
             this.btnOK.Name = "btnOK";
             this.btnOK.Size = new System.Drawing.Size(95, 30);
             this.btnOK.TabIndex = 11;
@@ -207,7 +207,7 @@ namespace IXVOTEC.JAVA
             // 
             // btnCancel
             // 
-            this.btnCancel.Location = new System.Drawing.Point(265, 325);
+            this.btnCancel.Location = new System.Drawing.Point(275, 325);
             this.btnCancel.Name = "btnCancel";
             this.btnCancel.Size = new System.Drawing.Size(95, 30);
             this.btnCancel.TabIndex = 12;
@@ -218,7 +218,7 @@ namespace IXVOTEC.JAVA
             // 
             this.AcceptButton = this.btnOK;
             this.CancelButton = this.btnCancel;
-            this.ClientSize = new System.Drawing.Size(380, 370);
+            this.ClientSize = new System.Drawing.Size(390, 370);
             this.Controls.Add(this.lblComPort);
             this.Controls.Add(this.cmbComPort);
             this.Controls.Add(this.lblAckTimeout);
