@@ -173,6 +173,25 @@ namespace IXVOTEC.Tests
             Assert.Equal(new[] { "Invalid \"Output Value\"", "Invalid \"TMS Timeout (Sec)\"" }, messages);
         }
 
+        [Theory, InlineData("ePOS", "10"), InlineData("static", "30"), InlineData("java", "30")]
+        public void SetConfigurationRules(string kind, string minimumAckTimeout)
+        {
+            pos = new Caller(kind);
+            terminal.Configure(pos);
+
+            pos.Set(51, "");
+            Assert.False(pos.Run("SetConfiguration"));
+            Assert.Equal("ACK Timeout Missing", pos.Get(11));
+            pos.Set(51, "10").Set(54, "/no/such/folder");
+            Assert.False(pos.Run("SetConfiguration"));
+            Assert.Equal("Data Log Folder Doesn't exist", pos.Get(11));
+
+            // Timeouts under their minimum are saved as the minimum.
+            pos.Set(51, "5").Set(52, "90").Set(54, terminal.LogFolder);
+            Assert.True(pos.Run("SetConfiguration"));
+            Assert.Equal(new[] { minimumAckTimeout, "120" }, new[] { "AckTimeout", "TxnTimout" }.Select(Saved));
+        }
+
         [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void SetConfigurationFindsThePort(string kind)
         {

@@ -173,7 +173,7 @@ namespace PaxTerminal
                 byte lrc = data.Aggregate((byte)0, (a, b) => (byte)(a ^ b));
                 byte[] frame = new byte[] { STX, (byte)(data.Length / 256), (byte)(data.Length % 256) }
                     .Concat(data).Concat(new byte[] { ETX, lrc }).ToArray();
-                Thread.Sleep(100);
+                Thread.Sleep(200);
                 port.SendByteArray(frame);
                 Console.WriteLine("  answer " + answer.Text(ResponseMsg));
                 // The library may drop its ACK unsent when it clears its output for the next request: a frame that
