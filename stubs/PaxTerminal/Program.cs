@@ -146,7 +146,7 @@ namespace PaxTerminal
             byte[] frame = NextMessage(timeout);
             if (frame == null || frame.Length == 1) return null;
             byte[] data = frame.Skip(3).Take(frame.Length - 5).ToArray();
-            if (frame[frame.Length - 2] != ETX || frame[frame.Length - 1] != data.Aggregate((byte)0, (a, b) => (byte)(a ^ b)))
+            if (frame[frame.Length - 2] != ETX || frame[frame.Length - 1] != Lrc(data))
             {
                 port.SendByte(NAK);
                 return null;
@@ -170,9 +170,8 @@ namespace PaxTerminal
                 answer.Set(MoreToCome, new byte[] { (byte)(i == frames.Length - 1 ? 0 : 1) });
                 answer.Set(Sign, request.Get(Sign));
                 byte[] data = answer.SelectMany(f => new byte[] { 0x6F, f.Key, (byte)f.Value.Length }.Concat(f.Value)).ToArray();
-                byte lrc = data.Aggregate((byte)0, (a, b) => (byte)(a ^ b));
                 byte[] frame = new byte[] { STX, (byte)(data.Length / 256), (byte)(data.Length % 256) }
-                    .Concat(data).Concat(new byte[] { ETX, lrc }).ToArray();
+                    .Concat(data).Concat(new byte[] { ETX, Lrc(data) }).ToArray();
                 Thread.Sleep(200);
                 port.SendByteArray(frame);
                 Console.WriteLine("  answer " + answer.Text(ResponseMsg));
@@ -181,6 +180,11 @@ namespace PaxTerminal
                 byte[] reply = NextMessage(5000);
                 if (reply != null && reply.Length > 1) pending.InsertRange(0, reply);
             }
+        }
+
+        static byte Lrc(byte[] data)
+        {
+            return data.Aggregate((byte)0, (a, b) => (byte)(a ^ b));
         }
 
         static Fields Reply(Fields request, bool approved, string message, IEnumerable<KeyValuePair<byte, byte[]>> record = null)
