@@ -131,6 +131,7 @@ namespace IXVOTEC.Tests
             Approved("TipAdjust");
             Assert.Equal("20", pos.Get(3));
             Assert.Equal("900", pos.Get(2));
+            Assert.Equal("TIP ADJUST", Json(pos.Result()).Element("TrxrequiredField").Value);
         }
 
         [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]

@@ -3539,7 +3539,7 @@ namespace IXVOTEC.IXVOTEC
             fields.Add(new RequiredFielsStruct { requiredField = RequiredFields.extraAmount, shoudBeChecked = true });
             fields.Add(new RequiredFielsStruct { requiredField = RequiredFields.rrn, shoudBeChecked = true });
             fields.Add(new RequiredFielsStruct { requiredField = RequiredFields.refrenceNumber, shoudBeChecked = false });
-            return coreFunction("PAX_TipAdjust", ePOS_PREAUTH, fields);
+            return coreFunction("PAX_TipAdjust", ePOS_TIPADJUST, fields);
         }
 
         #endregion

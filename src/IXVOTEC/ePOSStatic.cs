@@ -3075,7 +3075,7 @@ namespace IXVOTEC.IXVOTEC
             fieldsToCheck.Add(new RequiredFielsStruct { requiredField = RequiredFields.rrn, shoudBeChecked = true });
             fieldsToCheck.Add(new RequiredFielsStruct { requiredField = RequiredFields.refrenceNumber, shoudBeChecked = false });
 
-            return coreFunction("PAX_TipAdjust", ePOS_PREAUTH, fieldsToCheck);
+            return coreFunction("PAX_TipAdjust", ePOS_TIPADJUST, fieldsToCheck);
 
         }
         /// <summary>

@@ -730,7 +730,7 @@ namespace IXVOTEC.JAVA
             fields.Add(new RequiredFielsStruct { requiredField = RequiredFields.extraAmount, shoudBeChecked = true });
             fields.Add(new RequiredFielsStruct { requiredField = RequiredFields.rrn, shoudBeChecked = true });
             fields.Add(new RequiredFielsStruct { requiredField = RequiredFields.refrenceNumber, shoudBeChecked = false });
-            return coreFunction("PAX_TipAdjust", ePOS_PREAUTH, fields);
+            return coreFunction("PAX_TipAdjust", ePOS_TIPADJUST, fields);
         }
 
         public static bool PAX_PreauthCompletion()

@@ -76,7 +76,7 @@ namespace PaxTerminal
 
         static readonly Dictionary<string, string> transactionNames = new Dictionary<string, string>
         {
-            { "01", "SALE" }, { "02", "SALE WITH TIP" }, { "03", "PRE-RECEIPT" }, { "05", "PRE-AUTH" },
+            { "01", "SALE" }, { "02", "SALE WITH TIP" }, { "03", "PRE-RECEIPT" }, { "04", "TIP ADJUST" }, { "05", "PRE-AUTH" },
             { "06", "PRE-AUTH COMPLETION" }, { "07", "REFUND" }, { "19", "MANUAL AUTH" }, { "23", "DO TRANSACTION" },
             { "41", "VERIFIED REFUND" }, { "42", "PRE-RECEIPT COMPLETION" }
         };
