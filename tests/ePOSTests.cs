@@ -415,6 +415,26 @@ namespace IXVOTEC.Tests
         }
 
         [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
+        public void TerminalDisconnectsDuringSale(string kind)
+        {
+            Open(kind);
+            var timer = new System.Windows.Forms.Timer { Interval = 300 };
+            timer.Tick += (sender, e) => { timer.Stop(); terminal.Stop(); };
+            timer.Start();
+            try
+            {
+                pos.Set(1, "INV028").Set(2, "100").Set(44, "0");
+                Assert.False(pos.Run("Sale"));
+                Assert.Equal("Terminal disconnected", pos.Get(11));
+            }
+            finally
+            {
+                terminal.Start();
+            }
+            Sale("INV029", "100");
+        }
+
+        [Theory, InlineData("ePOS"), InlineData("static"), InlineData("java")]
         public void NoAckFromTerminal(string kind)
         {
             Open(kind);

@@ -1452,7 +1452,7 @@ namespace IXVOTEC.IXVOTEC
                 
                 serialPort.ClearInputBuffer();
                 serialPort.ClearOutputBuffer();
-                serialPort.Dispose();
+                serialPort.Close();
             }
             else
             {

@@ -1174,7 +1174,7 @@ namespace IXVOTEC.IXVOTEC
 				ePOSErrorMessage("Terminal disconnected");
 				serialPort.ClearInputBuffer();
 				serialPort.ClearOutputBuffer();
-				serialPort.Dispose();
+				serialPort.Close();
 			}
 			else
 			{

@@ -1713,7 +1713,7 @@ namespace IXVOTEC.JAVA
                 ePOSErrorMessage("Terminal disconnected");
                 serialPort.ClearInputBuffer();
                 serialPort.ClearOutputBuffer();
-                serialPort.Dispose();
+                serialPort.Close();
             }
             else
             {

@@ -81,6 +81,7 @@ namespace ZylSoft.Serial
 
         int handle = -1;
         Thread reader;
+        bool disposed;
 
         public event EventHandler<DataEventArgs> Received;
         public event EventHandler<DataEventArgs> Sent;
@@ -108,9 +109,11 @@ namespace ZylSoft.Serial
 
         /// <summary>
         /// Opens CustomPortName for reading and writing; the port stays closed when that fails.
+        /// A disposed port can't be opened again.
         /// </summary>
         public void Open()
         {
+            if (disposed) throw new ObjectDisposedException(GetType().Name);
             if (IsConnected()) return;
             int fd = open(CustomPortName, O_RDWR | O_NOCTTY);
             if (fd < 0) return;
@@ -132,6 +135,7 @@ namespace ZylSoft.Serial
         public void Dispose()
         {
             Close();
+            disposed = true;
         }
 
         public void SendByte(byte value)
