@@ -343,14 +343,18 @@ namespace IXVOTEC.Tests
             Sale("INV019", "140");
             Assert.Contains("TrxAmount".PadRight(30) + ": 140\n", pos.Result());
 
+            // Text from the terminal is escaped: the invoice comes back as it was sent.
             Open(kind, "XML");
-            Sale("INV020", "150");
-            Assert.Equal("150", XElement.Parse(pos.Result().Substring(pos.Result().IndexOf("?>") + 2)).Element("TrxAmount").Value);
+            Sale("INV<&\"020", "150");
+            XElement xml = XElement.Parse(pos.Result().Substring(pos.Result().IndexOf("?>") + 2));
+            Assert.Equal("150", xml.Element("TrxAmount").Value);
+            Assert.Equal("INV<&\"020", xml.Element("EDCTrxNo").Value);
 
             Open(kind, "JSON", true);
-            Sale("INV021", "160");
+            Sale("INV\"\\021", "160");
             Assert.Contains("\n", pos.Result());
             Assert.Equal("160", Json(pos.Result()).Element("TrxAmount").Value);
+            Assert.Equal("INV\"\\021", Json(pos.Result()).Element("EDCTrxNo").Value);
 
             // An answer that cannot be laid out gives the error answer, still valid JSON (no comma before a brace).
             Approved("DetailReportWithResponse");

@@ -2541,11 +2541,11 @@ namespace IXVOTEC.IXVOTEC
             {
                 case SupportedResponse.XML:
                     string xml = "<" + key;
-                    xml += string.IsNullOrEmpty(value) ? "/>" : ">" + value + "</" + key + ">";
+                    xml += string.IsNullOrEmpty(value) ? "/>" : ">" + System.Security.SecurityElement.Escape(value) + "</" + key + ">";
                     return xml;
 
                 case SupportedResponse.JSON:
-                    string jsn = addDoubleQutation(key) + ":" + addDoubleQutation(value);
+                    string jsn = addDoubleQutation(key) + ":" + addDoubleQutation(value.Replace("\\", "\\\\").Replace("\"", "\\\""));
                     return isItEnd ? jsn : jsn + ",";
 
                 default:

@@ -1235,10 +1235,10 @@ namespace IXVOTEC.IXVOTEC
 			{
 				case SupportedResponse.XML:
 					string xmlTag = "<" + key;
-					xmlTag += string.IsNullOrEmpty(value) ? "/>" : ">" + value + "</" + key + ">";
+					xmlTag += string.IsNullOrEmpty(value) ? "/>" : ">" + System.Security.SecurityElement.Escape(value) + "</" + key + ">";
 					return xmlTag;
 				case SupportedResponse.JSON:
-					string jsonTag = addDoubleQutation(key) + ":" + addDoubleQutation(value);
+					string jsonTag = addDoubleQutation(key) + ":" + addDoubleQutation(value.Replace("\\", "\\\\").Replace("\"", "\\\""));
 					return isItEnd ? jsonTag : jsonTag + ",";
 				default:
 					return key.PadRight(30, ' ') + ": " + value;

@@ -2751,11 +2751,11 @@ namespace IXVOTEC.JAVA
             switch (responseType) {
                 case SupportedResponse.XML:
                     string xmlBuilder = "<" + key;
-                    xmlBuilder += string.IsNullOrEmpty(value) ? "/>" : ">" + value + "</" + key + ">";
+                    xmlBuilder += string.IsNullOrEmpty(value) ? "/>" : ">" + System.Security.SecurityElement.Escape(value) + "</" + key + ">";
                     return xmlBuilder;
 
                 case SupportedResponse.JSON:
-                    var jsonBuilder = addDoubleQutation(key) + ":" + addDoubleQutation(value);
+                    var jsonBuilder = addDoubleQutation(key) + ":" + addDoubleQutation(value.Replace("\\", "\\\\").Replace("\"", "\\\""));
                     return isItEnd ? jsonBuilder : jsonBuilder + ",";
 
                 default:
