@@ -193,6 +193,9 @@ namespace IXVOTEC.Tests
         public void DoTransactionAndTxnInquiry(string kind)
         {
             Open(kind);
+            // A new instance that has not run an operation yet, without the optional extra amount.
+            Dispose();
+            pos = new Caller(kind);
             pos.Set(45, "1").Set(47, "U100").Set(48, "U000").Set(46, "1").Set(8, "1").Set(2, "1500").Set(49, "MORE");
             Approved("DoTransaction");
             Assert.Equal("MORE", pos.Get(49));

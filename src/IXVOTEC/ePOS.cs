@@ -1276,6 +1276,7 @@ namespace IXVOTEC.IXVOTEC
                             break;
 
                         case RequiredFields.extraAmount:
+                            if (string.IsNullOrEmpty(PAX_ExtraAmount)) continue;
                             localVariable = PAX_ExtraAmount.Trim().PadLeft(12, '0');
                             buildTransactionRequestFields(ref iStartLocation, transArray, 0x03, localVariable, false, true);
                             break;
