@@ -161,17 +161,17 @@ namespace IXVOTEC
                 MessageBox.Show("Please select connection COM port");
                 return;
             }
-            if (txtAckTimeout.Text == String.Empty)
+            if (!int.TryParse(txtAckTimeout.Text, out _))
             {
                 MessageBox.Show("Please Enter ACK/NAK Timeout");
                 return;
             }
-            if (txtTxnTimeOut.Text == String.Empty)
+            if (!int.TryParse(txtTxnTimeOut.Text, out _))
             {
                 MessageBox.Show("Please Enter TXN Timeout");
                 return;
             }
-            if (txtSettleTimeout.Text == String.Empty)
+            if (!int.TryParse(txtSettleTimeout.Text, out _))
             {
                 MessageBox.Show("Please Enter Settle Timeout");
                 return;
@@ -204,8 +204,7 @@ namespace IXVOTEC
 
             tempSettings.enableTraceLog = chkLogCapture.Checked;
             tempSettings.tracePath = txtTracepath.Text.Trim();
-            // Only empty text is rejected above, so the timeouts must already be whole numbers
-            // here.
+            // Text that is not a whole number is rejected above, so the timeouts convert here.
             tempSettings.ackTimeout = Convert.ToInt32(txtAckTimeout.Text);
             tempSettings.txnTimeout = Convert.ToInt32(txtTxnTimeOut.Text);
             tempSettings.settlementTimeout = Convert.ToInt32(txtSettleTimeout.Text);

@@ -111,13 +111,19 @@ namespace IXVOTEC.Tests
                 dialog =>
                 {
                     Field<TextBox>(dialog, "txtAckTimeout").Text = "20";
+                    Field<TextBox>(dialog, "txtTxnTimeOut").Text = "12.5";
+                    Field<Button>(dialog, "cmdSave").PerformClick();
+                },
+                dialog =>
+                {
+                    Field<TextBox>(dialog, "txtTxnTimeOut").Text = "120";
                     Field<TextBox>(dialog, "txtTracepath").Text = "/no/such/folder";
                     Field<CheckBox>(dialog, "chkLogCapture").Checked = true;
                     Field<Button>(dialog, "cmdSave").PerformClick();
                 },
                 dialog => Field<Button>(dialog, "cmdClose").PerformClick()));
 
-            Assert.Equal(new[] { "Please Enter ACK/NAK Timeout", "Trace Folder Missing. Please create and SAVE" }, messages);
+            Assert.Equal(new[] { "Please Enter ACK/NAK Timeout", "Please Enter TXN Timeout", "Trace Folder Missing. Please create and SAVE" }, messages);
             Assert.Equal(savedAckTimeout, Saved("AckTimeout"));
         }
 
@@ -163,14 +169,26 @@ namespace IXVOTEC.Tests
                 dialog =>
                 {
                     Field<ComboBox>(dialog, "cmbOutputFromat").Text = "JSON";
+                    Field<CheckBox>(dialog, "chkLogCaptureFlag").Checked = true;
+                    Field<TextBox>(dialog, "txtLogPath").Text = "";
+                    Field<Button>(dialog, "btnOK").PerformClick();
+                },
+                dialog =>
+                {
+                    Field<CheckBox>(dialog, "chkLogCaptureFlag").Checked = false;
                     Field<TextBox>(dialog, "txtAckTimeout").Text = "40";
                     Field<TextBox>(dialog, "txtTxnTimeout").Text = "130";
+                    Field<TextBox>(dialog, "txtSettleTimeout").Text = "six hundred";
+                    Field<Button>(dialog, "btnOK").PerformClick();
+                },
+                dialog =>
+                {
                     Field<TextBox>(dialog, "txtSettleTimeout").Text = "100";
                     Field<Button>(dialog, "btnOK").PerformClick();
                 },
                 dialog => Field<Button>(dialog, "btnCancel").PerformClick()));
 
-            Assert.Equal(new[] { "Invalid \"Output Value\"", "Invalid \"TMS Timeout (Sec)\"" }, messages);
+            Assert.Equal(new[] { "Invalid \"Output Value\"", "Invalid \"Log Path\" Value", "Invalid \"TMS Timeout (Sec)\"", "Invalid \"TMS Timeout (Sec)\"" }, messages);
         }
 
         [Theory, InlineData("ePOS", "10"), InlineData("static", "30"), InlineData("java", "30")]

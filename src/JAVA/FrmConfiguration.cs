@@ -73,7 +73,7 @@ namespace IXVOTEC.JAVA
                 return;
             }
 
-            if (ePOS.PAX_LogCaptureFlag == "True")
+            if (chkLogCaptureFlag.Checked)
             {
                 if (string.IsNullOrEmpty(txtLogPath.Text))
                 {
@@ -108,8 +108,8 @@ namespace IXVOTEC.JAVA
             }
             else
             {
-                int sTimeOug = Convert.ToInt32(txtSettleTimeout.Text);
-                if (sTimeOug < 600)
+                int sTimeOug;
+                if (!int.TryParse(txtSettleTimeout.Text, out sTimeOug) || sTimeOug < 600)
                 {
                     MessageBox.Show("Invalid \"TMS Timeout (Sec)\"", "PAX Configuraton", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     ePOS.PAX_SettleTimeout = "600";
