@@ -1161,7 +1161,7 @@ namespace IXVOTEC.IXVOTEC
         private bool coreFunction(string requestedFunctionName, string tranRequiredCode, List<RequiredFielsStruct> fieldsToCheck)
         {
 
-            if (tranRequiredCode != ePOS_CANCEL)
+            if (tranRequiredCode != ePOS_CANCEL && !paxControlFlags.transInProcess)
                 paxControlFlags.lastUsedTransaction = requestedFunctionName;
 
             // remove the "PAX_" from the request

@@ -1445,7 +1445,7 @@ namespace IXVOTEC.JAVA
 
         private static bool coreFunction(string requestedFunctionName, string tranRequiredCode, List<RequiredFielsStruct> fieldsToCheck)
         {
-            if (tranRequiredCode != ePOS_CANCEL)
+            if (tranRequiredCode != ePOS_CANCEL && !paxControlFlags.transInProcess)
                 paxControlFlags.lastUsedTransaction = requestedFunctionName;
             requestedFunctionName = requestedFunctionName.Replace("PAX_", "");
 
