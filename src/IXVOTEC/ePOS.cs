@@ -2451,7 +2451,7 @@ namespace IXVOTEC.IXVOTEC
         {
             try
             {
-                TimeSpan t = lastTrxTime - DateTime.Now;
+                TimeSpan t = DateTime.Now - lastTrxTime;
                 if (e.Buffer.Length == 1)
                 {
                     if (t.TotalSeconds > RegistryHandler.dllSettings.ackTimeout) return;

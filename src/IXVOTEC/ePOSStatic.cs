@@ -1097,7 +1097,7 @@ namespace IXVOTEC.IXVOTEC
 
 			try
 			{
-				TimeSpan difference = lastTrxTime - DateTime.Now;
+				TimeSpan difference = DateTime.Now - lastTrxTime;
 
 				if (e.Buffer.Length == 1)
 				{

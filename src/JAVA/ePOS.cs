@@ -2669,7 +2669,7 @@ namespace IXVOTEC.JAVA
         {
             try
             {
-                var timeSpan = lastTrxTime - DateTime.Now;
+                var timeSpan = DateTime.Now - lastTrxTime;
                 if (e.Buffer.Length == 1)
                 {
                     if (timeSpan.TotalSeconds > RegistryHandler.dllSettings.ackTimeout)
