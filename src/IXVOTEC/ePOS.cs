@@ -3787,7 +3787,7 @@ namespace IXVOTEC.IXVOTEC
                 bool success = RegistryHandler.saveRegistryValues(systemConfigurations);
                 if (success)
                     ePOSErrorMessage("Successfully Processed !!!", false);
-                return true;
+                return success;
             }
             catch (Exception ex)
             {

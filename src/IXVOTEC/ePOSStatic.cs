@@ -3294,7 +3294,7 @@ namespace IXVOTEC.IXVOTEC
 				if (readRegFlag)
 					ePOSErrorMessage("Successfully Processed !!!", false);
 
-				return true;
+				return readRegFlag;
 			}
 			catch (Exception ex)
 			{

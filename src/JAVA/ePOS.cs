@@ -882,9 +882,10 @@ namespace IXVOTEC.JAVA
                 settings.turnOffMirrorMode = PAX_TurnOffMirrorMode;
                 settings.formatResponse = Convert.ToBoolean(PAX_FormatOutputResult);
 
-                if (RegistryHandler.saveRegistryValues(settings))
+                bool saved = RegistryHandler.saveRegistryValues(settings);
+                if (saved)
                     ePOSErrorMessage("Successfully Processed !!!", false);
-                return true;
+                return saved;
             }
             catch (Exception ex)
             {
