@@ -1022,6 +1022,22 @@ namespace IXVOTEC.IXVOTEC
                         }
                         break;
 
+                    case RequiredFields.refrenceNumber:
+                        if (req.shoudBeChecked)
+                        {
+                            writeOnLog(RequiredFields.refrenceNumber.ToString() + " is required, field data is [ " + PAX_RefrenceNumber + " ]");
+                            if (!checkTextField(PAX_RefrenceNumber ?? string.Empty, "Reference Number Missing")) return false;
+                        }
+                        break;
+
+                    case RequiredFields.orderId:
+                        if (req.shoudBeChecked)
+                        {
+                            writeOnLog(RequiredFields.orderId.ToString() + " is required, field data is [ " + PAX_OrderId + " ]");
+                            if (!checkTextField(PAX_OrderId ?? string.Empty, "Order Id Missing")) return false;
+                        }
+                        break;
+
                     case RequiredFields.version:
                         break;
 

@@ -573,6 +573,22 @@ namespace IXVOTEC.IXVOTEC
 								return false;
 						}
 						break;
+					case RequiredFields.refrenceNumber:
+						if (i.shoudBeChecked)
+						{
+							writeOnLog(RequiredFields.refrenceNumber.ToString() + " is required, field data is [ " + PAX_RefrenceNumber + " ]");
+							if (!checkTextField(PAX_RefrenceNumber ?? string.Empty, "Reference Number Missing"))
+								return false;
+						}
+						break;
+					case RequiredFields.orderId:
+						if (i.shoudBeChecked)
+						{
+							writeOnLog(RequiredFields.orderId.ToString() + " is required, field data is [ " + PAX_OrderId + " ]");
+							if (!checkTextField(PAX_OrderId ?? string.Empty, "Order Id Missing"))
+								return false;
+						}
+						break;
 					case RequiredFields.version:
 						break;
 					default:

@@ -1343,6 +1343,24 @@ namespace IXVOTEC.JAVA
                         }
                         break;
 
+                    case RequiredFields.refrenceNumber:
+                        if (data.shoudBeChecked)
+                        {
+                            writeOnLog(RequiredFields.refrenceNumber.ToString() + " is required, field data is [ " + PAX_RefrenceNumber + " ]");
+                            if (!checkTextField(PAX_RefrenceNumber ?? string.Empty, "Reference Number Missing"))
+                                return false;
+                        }
+                        break;
+
+                    case RequiredFields.orderId:
+                        if (data.shoudBeChecked)
+                        {
+                            writeOnLog(RequiredFields.orderId.ToString() + " is required, field data is [ " + PAX_OrderId + " ]");
+                            if (!checkTextField(PAX_OrderId ?? string.Empty, "Order Id Missing"))
+                                return false;
+                        }
+                        break;
+
                     case RequiredFields.version:
                         break;
                 }
