@@ -3291,6 +3291,13 @@ namespace IXVOTEC.IXVOTEC
             else if (54 == I) return PAX_DataLogPath;
             else if (55 == I) return PAX_LogCaptureFlag;
             else if (56 == I) return PAX_ResOutputFormat;
+            else if (57 == I) return PAX_FormatOutputResult;
+            else if (66 == I) return PAX_MerchantId;
+            else if (67 == I) return PAX_ReqEntryMode;
+            else if (68 == I) return PAX_RefrenceNumber;
+            else if (69 == I) return PAX_OrderId;
+            else if (70 == I) return PAX_IsMultiMerchantEnabled;
+            else if (71 == I) return PAX_controlCardType;
             else return string.Empty;
 
         }

@@ -2880,6 +2880,27 @@ namespace IXVOTEC.IXVOTEC
 			if (VAR_OutputFormat == I)
 				return PAX_ResOutputFormat;
 
+			if (VAR_FormatOutput == I)
+				return PAX_FormatOutputResult;
+
+			if (VAR_MerchantId == I)
+				return PAX_MerchantId;
+
+			if (VAR_ReqEntryMode == I)
+				return PAX_ReqEntryMode;
+
+			if (VAR_RefrenceNumber == I)
+				return PAX_RefrenceNumber;
+
+			if (VAR_OrderId == I)
+				return PAX_OrderId;
+
+			if (VAR_IsMultiMerchantEnabled == I)
+				return PAX_IsMultiMerchantEnabled;
+
+			if (VAR_controlCardType == I)
+				return PAX_controlCardType;
+
 			return string.Empty;
 		}
 

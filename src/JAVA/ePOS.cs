@@ -573,6 +573,12 @@ namespace IXVOTEC.JAVA
             else if (VAR_DataLogPath == I) return PAX_DataLogPath;
             else if (VAR_LogCaptureFlag == I) return PAX_LogCaptureFlag;
             else if (VAR_OutputFormat == I) return PAX_ResOutputFormat;
+            else if (VAR_FormatOutput == I) return PAX_FormatOutputResult;
+            else if (VAR_MerchantId == I) return PAX_MerchantId;
+            else if (VAR_ReqEntryMode == I) return PAX_ReqEntryMode;
+            else if (VAR_RefrenceNumber == I) return PAX_RefrenceNumber;
+            else if (VAR_OrderId == I) return PAX_OrderId;
+            else if (VAR_controlCardType == I) return PAX_controlCardType;
             else
                 return string.Empty;
         }
