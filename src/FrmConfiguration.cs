@@ -65,9 +65,9 @@ namespace IXVOTEC
             string psTemp = "";
 
             // This function returns the number of PAX devices attached to System
+            ManagementObjectCollection collection = null;                //collect all the devices connect to system
             try
             {
-                ManagementObjectCollection collection;                //collect all the devices connect to system
 
                 using (var searcher = new ManagementObjectSearcher(@"Select * From Win32_PnPEntity WHERE Caption LIKE '% Serial Port (PAX) (COM%'"))
                 {
@@ -96,12 +96,15 @@ namespace IXVOTEC
                     }
 
                 }
-                collection.Dispose();
                 return iTotalRet;
             }
             catch (System.Exception)
             {
                 return -1;
+            }
+            finally
+            {
+                if (collection != null) collection.Dispose();
             }
         }
 

@@ -79,10 +79,11 @@ namespace IXVOTEC
         /// <returns> returns true if values are stored in registry, false if any exception occurs</returns>
         internal static bool saveRegistryValues(SystemSettings input)
         {
+            RegistryKey rKey = null;
             try
             {
                 // CreateSubKey opens the key if it exists and creates it otherwise.
-                RegistryKey rKey = Registry.CurrentUser.CreateSubKey(RegPath); // create new folder if the registry is not present in the folder
+                rKey = Registry.CurrentUser.CreateSubKey(RegPath); // create new folder if the registry is not present in the folder
                     // Values at or below the minimum are raised to it, e.g. 90 is stored as "120"
                     // while 200 stays "200".
                     string txnTimeput = input.txnTimeout <= 120 ? "120" : input.txnTimeout.ToString(); // check the condition, if txn timeout is less than 120 then set it to 120
@@ -108,14 +109,16 @@ namespace IXVOTEC
                     // Stored as its string form, which Convert.ToBoolean reads back as a bool.
                     rKey.SetValue("FormatResponse", input.formatResponse);// set response formatting to registry
                
-                rKey.Close();
-
                 return true;
             }
             catch(Exception )
             {
                 // Any registry failure, such as denied access, is reported only as false.
                 return false;
+            }
+            finally
+            {
+                if (rKey != null) rKey.Close();
             }
         }
     }

@@ -37,6 +37,7 @@ namespace IXVOTEC.JAVA
                     cmbComPort.Items.Add(m_visibleName.Substring(COMplace, m_visibleName.Length - 1 - COMplace));
                 }
             }
+            usbDevices.Dispose();
         }
 
         /// <summary>
