@@ -1283,18 +1283,18 @@ namespace IXVOTEC.IXVOTEC
                     switch (req.requiredField)
                     {
                         case RequiredFields.invoice:
-                            buildTransactionRequestFields(ref iStartLocation, transArray, 0x01, PAX_ePosInvoice);
+                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_ePosInvoice, PAX_ePosInvoice);
                             break;
 
                         case RequiredFields.amount:
                             localVariable = PAX_TxnAmount.Trim().PadLeft(12, '0');
-                            buildTransactionRequestFields(ref iStartLocation, transArray, 0x02, localVariable, false, true);
+                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_TxnAmount, localVariable, false, true);
                             break;
 
                         case RequiredFields.extraAmount:
                             if (string.IsNullOrEmpty(PAX_ExtraAmount)) continue;
                             localVariable = PAX_ExtraAmount.Trim().PadLeft(12, '0');
-                            buildTransactionRequestFields(ref iStartLocation, transArray, 0x03, localVariable, false, true);
+                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_ExtraAmount, localVariable, false, true);
                             break;
 
                         case RequiredFields.terminalIndex:
@@ -1310,7 +1310,7 @@ namespace IXVOTEC.IXVOTEC
                         case RequiredFields.terminalInvoice:
                             if (string.IsNullOrEmpty(PAX_PosInvoice)) continue;
                             localVariable = PAX_PosInvoice.Trim().PadLeft(6, '0');
-                            buildTransactionRequestFields(ref iStartLocation, transArray, 0x06, localVariable, false, true);
+                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_PosInvoice, localVariable, false, true);
                             break;
 
                         case RequiredFields.additionalData:
@@ -1349,7 +1349,7 @@ namespace IXVOTEC.IXVOTEC
                             localVariable = PAX_CardNumber.Trim();
                             if (localVariable.Length % 2 == 1) localVariable = localVariable.PadLeft(localVariable.Length + 1, '0');
 
-                            buildTransactionRequestFields(ref iStartLocation, transArray, 0x05, localVariable, false, true);
+                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_CardNumber, localVariable, false, true);
                             break;
 
                         case RequiredFields.expiryDate:
@@ -3157,66 +3157,66 @@ namespace IXVOTEC.IXVOTEC
 
             try
             {
-                if (1 == I) PAX_ePosInvoice = Data;
-                if (2 == I) PAX_TxnAmount = Data;
-                if (3 == I) PAX_ExtraAmount = Data;
-                if (4 == I) PAX_CardholderName = Data;
-                if (5 == I) PAX_CardNumber = Data;
-                if (6 == I) PAX_PosInvoice = Data;
-                if (7 == I) PAX_CardName = Data;
-                if (8 == I) PAX_EntryMode = Data;
-                if (9 == I) PAX_SignRequired = Data;
-                if (10 == I) PAX_ActionCode = Data;
-                if (11 == I) PAX_ResponseMsg = Data;
-                if (12 == I) PAX_AuthCode = Data;
-                if (13 == I) PAX_TxnDateTime = Data;
-                if (14 == I) PAX_EmvLabel = Data;
-                if (15 == I) PAX_EmvAid = Data;
-                if (16 == I) PAX_EmvTVR = Data;
-                if (17 == I) PAX_EmvTSI = Data;
-                if (18 == I) PAX_EmvAC = Data;
-                if (19 == I) PAX_TotalDbCount = Data;
-                if (20 == I) PAX_TotalCrCount = Data;
-                if (21 == I) PAX_TotalDbAmount = Data;
-                if (22 == I) PAX_TotalCrAmount = Data;
-                if (23 == I) PAX_RRN = Data;
-                if (24 == I) PAX_TID = Data;
-                if (25 == I) PAX_Batch = Data;
-                if (26 == I) PAX_MID = Data;
-                if (27 == I) PAX_CHCurr = Data;
-                if (28 == I) PAX_CHCurrExp = Data;
-                if (29 == I) PAX_CHAmount = Data;
-                if (30 == I) PAX_CHExchange = Data;
-                if (31 == I) PAX_CHMarkup = Data;
-                if (32 == I) PAX_FunctionCode = Data;
-                if (33 == I) PAX_GenericField1 = Data;
-                if (34 == I) PAX_GenericField2 = Data;
-                if (35 == I) PAX_GenericField3 = Data;
-                if (36 == I) PAX_GenericField4 = Data;
-                if (37 == I) PAX_GenericField5 = Data;
-                if (38 == I) PAX_Version = Data;
-                if (39 == I) PAX_Expiry = Data;
-                if (41 == I) PAX_POS_Version = Data;
-                if (42 == I) PAX_OS_Version = Data;
-                if (43 == I) PAX_EMV_Version = Data;
-                if (44 == I) PAX_TerminalIndex = Data;
-                if (45 == I) PAX_ActivityType = Data;
-                if (46 == I) PAX_SchemeType = Data;
-                if (47 == I) PAX_UniqueNum = Data;
-                if (48 == I) PAX_OrgUniqueNum = Data;
-                if (49 == I) PAX_AddData = Data;
-                if (50 == I) PAX_ComPort = Data;
-                if (51 == I) PAX_ACKTimeout = Data;
-                if (52 == I) PAX_TxnTimeout = Data;
-                if (53 == I) PAX_SettleTimeout = Data;
-                if (54 == I) PAX_DataLogPath = Data;
-                if (55 == I) PAX_LogCaptureFlag = Data;
-                if (56 == I) PAX_ResOutputFormat = Data;
-                if (57 == I) PAX_FormatOutputResult = Data;
-                if (66 == I) PAX_MerchantId = Data;
-                if (67 == I) PAX_ReqEntryMode = Data;
-                if (68 == I) PAX_RefrenceNumber = Data;
-                if (69 == I) PAX_OrderId = Data;
+                if (VAR_ePosInvoice == I) PAX_ePosInvoice = Data;
+                if (VAR_TxnAmount == I) PAX_TxnAmount = Data;
+                if (VAR_ExtraAmount == I) PAX_ExtraAmount = Data;
+                if (VAR_CardholderName == I) PAX_CardholderName = Data;
+                if (VAR_CardNumber == I) PAX_CardNumber = Data;
+                if (VAR_PosInvoice == I) PAX_PosInvoice = Data;
+                if (VAR_CardName == I) PAX_CardName = Data;
+                if (VAR_EntryMode == I) PAX_EntryMode = Data;
+                if (VAR_SignRequired == I) PAX_SignRequired = Data;
+                if (VAR_ActionCode == I) PAX_ActionCode = Data;
+                if (VAR_ResponseMsg == I) PAX_ResponseMsg = Data;
+                if (VAR_AuthCode == I) PAX_AuthCode = Data;
+                if (VAR_TxnDateTime == I) PAX_TxnDateTime = Data;
+                if (VAR_EmvLabel == I) PAX_EmvLabel = Data;
+                if (VAR_EmvAid == I) PAX_EmvAid = Data;
+                if (VAR_EmvTVR == I) PAX_EmvTVR = Data;
+                if (VAR_EmvTSI == I) PAX_EmvTSI = Data;
+                if (VAR_EmvAC == I) PAX_EmvAC = Data;
+                if (VAR_TotalDbCount == I) PAX_TotalDbCount = Data;
+                if (VAR_TotalCrCount == I) PAX_TotalCrCount = Data;
+                if (VAR_TotalDbAmount == I) PAX_TotalDbAmount = Data;
+                if (VAR_TotalCrAmount == I) PAX_TotalCrAmount = Data;
+                if (VAR_RRN == I) PAX_RRN = Data;
+                if (VAR_TID == I) PAX_TID = Data;
+                if (VAR_Batch == I) PAX_Batch = Data;
+                if (VAR_MID == I) PAX_MID = Data;
+                if (VAR_CHCurr == I) PAX_CHCurr = Data;
+                if (VAR_CHCurrExp == I) PAX_CHCurrExp = Data;
+                if (VAR_CHAmount == I) PAX_CHAmount = Data;
+                if (VAR_CHExchange == I) PAX_CHExchange = Data;
+                if (VAR_CHMarkup == I) PAX_CHMarkup = Data;
+                if (VAR_FunctionCode == I) PAX_FunctionCode = Data;
+                if (VAR_GenericField1 == I) PAX_GenericField1 = Data;
+                if (VAR_GenericField2 == I) PAX_GenericField2 = Data;
+                if (VAR_GenericField3 == I) PAX_GenericField3 = Data;
+                if (VAR_GenericField4 == I) PAX_GenericField4 = Data;
+                if (VAR_GenericField5 == I) PAX_GenericField5 = Data;
+                if (VAR_Version == I) PAX_Version = Data;
+                if (VAR_Expiry == I) PAX_Expiry = Data;
+                if (VAR_POS_Version == I) PAX_POS_Version = Data;
+                if (VAR_OS_Version == I) PAX_OS_Version = Data;
+                if (VAR_EMV_Version == I) PAX_EMV_Version = Data;
+                if (VAR_TerminalIndex == I) PAX_TerminalIndex = Data;
+                if (VAR_ActivityType == I) PAX_ActivityType = Data;
+                if (VAR_SchemeType == I) PAX_SchemeType = Data;
+                if (VAR_UniqueNum == I) PAX_UniqueNum = Data;
+                if (VAR_OrgUniqueNum == I) PAX_OrgUniqueNum = Data;
+                if (VAR_AddData == I) PAX_AddData = Data;
+                if (VAR_ComPort == I) PAX_ComPort = Data;
+                if (VAR_ACKTimeout == I) PAX_ACKTimeout = Data;
+                if (VAR_TxnTimeout == I) PAX_TxnTimeout = Data;
+                if (VAR_SettleTimeout == I) PAX_SettleTimeout = Data;
+                if (VAR_DataLogPath == I) PAX_DataLogPath = Data;
+                if (VAR_LogCaptureFlag == I) PAX_LogCaptureFlag = Data;
+                if (VAR_OutputFormat == I) PAX_ResOutputFormat = Data;
+                if (VAR_FormatOutput == I) PAX_FormatOutputResult = Data;
+                if (VAR_MerchantId == I) PAX_MerchantId = Data;
+                if (VAR_ReqEntryMode == I) PAX_ReqEntryMode = Data;
+                if (VAR_RefrenceNumber == I) PAX_RefrenceNumber = Data;
+                if (VAR_OrderId == I) PAX_OrderId = Data;
 
                 return true;
             }
@@ -3236,68 +3236,68 @@ namespace IXVOTEC.IXVOTEC
         {
             formatLogHeader("GetVariable");
 
-            if (1 == I) return PAX_ePosInvoice;
-            else if (2 == I) return PAX_TxnAmount;
-            else if (3 == I) return PAX_ExtraAmount;
-            else if (4 == I) return PAX_CardholderName;
-            else if (5 == I) return PAX_CardNumber;
-            else if (6 == I) return PAX_PosInvoice;
-            else if (7 == I) return PAX_CardName;
-            else if (8 == I) return PAX_EntryMode;
-            else if (9 == I) return PAX_SignRequired;
-            else if (10 == I) return PAX_ActionCode;
-            else if (11 == I) return PAX_ResponseMsg;
-            else if (12 == I) return PAX_AuthCode;
-            else if (13 == I) return PAX_TxnDateTime;
-            else if (14 == I) return PAX_EmvLabel;
-            else if (15 == I) return PAX_EmvAid;
-            else if (16 == I) return PAX_EmvTVR;
-            else if (17 == I) return PAX_EmvTSI;
-            else if (18 == I) return PAX_EmvAC;
-            else if (19 == I) return PAX_TotalDbCount;
-            else if (20 == I) return PAX_TotalCrCount;
-            else if (21 == I) return PAX_TotalDbAmount;
-            else if (22 == I) return PAX_TotalCrAmount;
-            else if (23 == I) return PAX_RRN;
-            else if (24 == I) return PAX_TID;
-            else if (25 == I) return PAX_Batch;
-            else if (26 == I) return PAX_MID;
-            else if (27 == I) return PAX_CHCurr;
-            else if (28 == I) return PAX_CHCurrExp;
-            else if (29 == I) return PAX_CHAmount;
-            else if (30 == I) return PAX_CHExchange;
-            else if (31 == I) return PAX_CHMarkup;
-            else if (32 == I) return PAX_FunctionCode;
-            else if (33 == I) return PAX_GenericField1;
-            else if (34 == I) return PAX_GenericField2;
-            else if (35 == I) return PAX_GenericField3;
-            else if (36 == I) return PAX_GenericField4;
-            else if (37 == I) return PAX_GenericField5;
-            else if (38 == I) return PAX_Version;
-            else if (39 == I) return PAX_Expiry;
-            else if (41 == I) return PAX_POS_Version;
-            else if (42 == I) return PAX_OS_Version;
-            else if (43 == I) return PAX_EMV_Version;
-            else if (44 == I) return PAX_TerminalIndex;
-            else if (45 == I) return PAX_ActivityType;
-            else if (46 == I) return PAX_SchemeType;
-            else if (47 == I) return PAX_UniqueNum;
-            else if (48 == I) return PAX_OrgUniqueNum;
-            else if (49 == I) return PAX_AddData;
-            else if (50 == I) return PAX_ComPort;
-            else if (51 == I) return PAX_ACKTimeout;
-            else if (52 == I) return PAX_TxnTimeout;
-            else if (53 == I) return PAX_SettleTimeout;
-            else if (54 == I) return PAX_DataLogPath;
-            else if (55 == I) return PAX_LogCaptureFlag;
-            else if (56 == I) return PAX_ResOutputFormat;
-            else if (57 == I) return PAX_FormatOutputResult;
-            else if (66 == I) return PAX_MerchantId;
-            else if (67 == I) return PAX_ReqEntryMode;
-            else if (68 == I) return PAX_RefrenceNumber;
-            else if (69 == I) return PAX_OrderId;
-            else if (70 == I) return PAX_IsMultiMerchantEnabled;
-            else if (71 == I) return PAX_controlCardType;
+            if (VAR_ePosInvoice == I) return PAX_ePosInvoice;
+            else if (VAR_TxnAmount == I) return PAX_TxnAmount;
+            else if (VAR_ExtraAmount == I) return PAX_ExtraAmount;
+            else if (VAR_CardholderName == I) return PAX_CardholderName;
+            else if (VAR_CardNumber == I) return PAX_CardNumber;
+            else if (VAR_PosInvoice == I) return PAX_PosInvoice;
+            else if (VAR_CardName == I) return PAX_CardName;
+            else if (VAR_EntryMode == I) return PAX_EntryMode;
+            else if (VAR_SignRequired == I) return PAX_SignRequired;
+            else if (VAR_ActionCode == I) return PAX_ActionCode;
+            else if (VAR_ResponseMsg == I) return PAX_ResponseMsg;
+            else if (VAR_AuthCode == I) return PAX_AuthCode;
+            else if (VAR_TxnDateTime == I) return PAX_TxnDateTime;
+            else if (VAR_EmvLabel == I) return PAX_EmvLabel;
+            else if (VAR_EmvAid == I) return PAX_EmvAid;
+            else if (VAR_EmvTVR == I) return PAX_EmvTVR;
+            else if (VAR_EmvTSI == I) return PAX_EmvTSI;
+            else if (VAR_EmvAC == I) return PAX_EmvAC;
+            else if (VAR_TotalDbCount == I) return PAX_TotalDbCount;
+            else if (VAR_TotalCrCount == I) return PAX_TotalCrCount;
+            else if (VAR_TotalDbAmount == I) return PAX_TotalDbAmount;
+            else if (VAR_TotalCrAmount == I) return PAX_TotalCrAmount;
+            else if (VAR_RRN == I) return PAX_RRN;
+            else if (VAR_TID == I) return PAX_TID;
+            else if (VAR_Batch == I) return PAX_Batch;
+            else if (VAR_MID == I) return PAX_MID;
+            else if (VAR_CHCurr == I) return PAX_CHCurr;
+            else if (VAR_CHCurrExp == I) return PAX_CHCurrExp;
+            else if (VAR_CHAmount == I) return PAX_CHAmount;
+            else if (VAR_CHExchange == I) return PAX_CHExchange;
+            else if (VAR_CHMarkup == I) return PAX_CHMarkup;
+            else if (VAR_FunctionCode == I) return PAX_FunctionCode;
+            else if (VAR_GenericField1 == I) return PAX_GenericField1;
+            else if (VAR_GenericField2 == I) return PAX_GenericField2;
+            else if (VAR_GenericField3 == I) return PAX_GenericField3;
+            else if (VAR_GenericField4 == I) return PAX_GenericField4;
+            else if (VAR_GenericField5 == I) return PAX_GenericField5;
+            else if (VAR_Version == I) return PAX_Version;
+            else if (VAR_Expiry == I) return PAX_Expiry;
+            else if (VAR_POS_Version == I) return PAX_POS_Version;
+            else if (VAR_OS_Version == I) return PAX_OS_Version;
+            else if (VAR_EMV_Version == I) return PAX_EMV_Version;
+            else if (VAR_TerminalIndex == I) return PAX_TerminalIndex;
+            else if (VAR_ActivityType == I) return PAX_ActivityType;
+            else if (VAR_SchemeType == I) return PAX_SchemeType;
+            else if (VAR_UniqueNum == I) return PAX_UniqueNum;
+            else if (VAR_OrgUniqueNum == I) return PAX_OrgUniqueNum;
+            else if (VAR_AddData == I) return PAX_AddData;
+            else if (VAR_ComPort == I) return PAX_ComPort;
+            else if (VAR_ACKTimeout == I) return PAX_ACKTimeout;
+            else if (VAR_TxnTimeout == I) return PAX_TxnTimeout;
+            else if (VAR_SettleTimeout == I) return PAX_SettleTimeout;
+            else if (VAR_DataLogPath == I) return PAX_DataLogPath;
+            else if (VAR_LogCaptureFlag == I) return PAX_LogCaptureFlag;
+            else if (VAR_OutputFormat == I) return PAX_ResOutputFormat;
+            else if (VAR_FormatOutput == I) return PAX_FormatOutputResult;
+            else if (VAR_MerchantId == I) return PAX_MerchantId;
+            else if (VAR_ReqEntryMode == I) return PAX_ReqEntryMode;
+            else if (VAR_RefrenceNumber == I) return PAX_RefrenceNumber;
+            else if (VAR_OrderId == I) return PAX_OrderId;
+            else if (VAR_IsMultiMerchantEnabled == I) return PAX_IsMultiMerchantEnabled;
+            else if (VAR_controlCardType == I) return PAX_controlCardType;
             else return string.Empty;
 
         }

@@ -1377,7 +1377,7 @@ namespace IXVOTEC.JAVA
         private static void buildTransactionRequestHeader(ref int index, byte[] transArray, string commandToUse)
         {
             transArray[index++] = 0x6F;
-            transArray[index++] = 0x00;
+            transArray[index++] = VAR_Command;
 
             int length = 1;
             string temporaryCalc = String.Format("{0:x2}", length);
