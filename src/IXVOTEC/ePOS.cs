@@ -1145,14 +1145,14 @@ namespace IXVOTEC.IXVOTEC
                 Array.Copy(MacArray, 0, data, length, 8);
 
                 length = length + 8; // lenght is now shifted
-                sendBytes[0] = (byte)STX;
+                sendBytes[0] = STX;
                 sendBytes[1] = (byte)(length / 256);
                 sendBytes[2] = (byte)(length % 256);
                 length = length + 3;
 
                 Array.Copy(data, 0, sendBytes, 3, length);
 
-                sendBytes[length] = (byte)ETX;
+                sendBytes[length] = ETX;
                 sendBytes[length + 1] = calculateLRC(data, length);
 
                 length = length + 2; // 3 bytes separator+ 2 bytes end.
@@ -3796,7 +3796,7 @@ namespace IXVOTEC.IXVOTEC
                 RegistryHandler.SystemSettings systemConfigurations;
 
                 systemConfigurations.enableTraceLog = Convert.ToBoolean(PAX_LogCaptureFlag);
-                systemConfigurations.enablebluetooth = Convert.ToBoolean(PAX_EnableBluetooth);
+                systemConfigurations.enablebluetooth = PAX_EnableBluetooth;
                 systemConfigurations.ackTimeout = Convert.ToInt32(PAX_ACKTimeout);
                 systemConfigurations.txnTimeout = Convert.ToInt32(PAX_TxnTimeout);
                 systemConfigurations.settlementTimeout = Convert.ToInt32(PAX_SettleTimeout);
@@ -3804,7 +3804,7 @@ namespace IXVOTEC.IXVOTEC
                 systemConfigurations.comPortName = PAX_ComPort;
                 systemConfigurations.bluetoothDeviceName = PAX_BluetoothDeviceInUse;
                 systemConfigurations.responseFormatType = PAX_ResOutputFormat;
-                systemConfigurations.turnOffMirrorMode = Convert.ToBoolean(PAX_TurnOffMirrorMode);
+                systemConfigurations.turnOffMirrorMode = PAX_TurnOffMirrorMode;
                 systemConfigurations.formatResponse = Convert.ToBoolean(PAX_FormatOutputResult);
 
                 bool success = RegistryHandler.saveRegistryValues(systemConfigurations);

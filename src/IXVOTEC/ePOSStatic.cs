@@ -602,7 +602,7 @@ namespace IXVOTEC.IXVOTEC
 			transArray[index] = TAG;
 			index++;
 
-			transArray[index] = (byte)VAR_Command;
+			transArray[index] = VAR_Command;
 			index++;
 
 			int len = 1;
@@ -663,7 +663,7 @@ namespace IXVOTEC.IXVOTEC
 				stringToByte(calTimeData, 0, timeData, 8);
 				data[length] = TAG;
 				data[length + 1] = VAR_Cancel;
-				data[length + 2] = (byte)8;
+				data[length + 2] = 8;
 				length += 3;
 				Array.Copy(calTimeData, 0, data, length, 8);
 				length += 8;
@@ -3313,7 +3313,7 @@ namespace IXVOTEC.IXVOTEC
 
 				RegistryHandler.SystemSettings trxInput = new RegistryHandler.SystemSettings();
 				trxInput.enableTraceLog = Convert.ToBoolean(PAX_LogCaptureFlag);
-				trxInput.enablebluetooth = Convert.ToBoolean(PAX_EnableBluetooth);
+				trxInput.enablebluetooth = PAX_EnableBluetooth;
 				trxInput.ackTimeout = Convert.ToInt32(PAX_ACKTimeout);
 				trxInput.txnTimeout = Convert.ToInt32(PAX_TxnTimeout);
 				trxInput.settlementTimeout = Convert.ToInt32(PAX_SettleTimeout);
@@ -3321,7 +3321,7 @@ namespace IXVOTEC.IXVOTEC
 				trxInput.comPortName = (PAX_ComPort);
 				trxInput.bluetoothDeviceName = (PAX_BluetoothDeviceInUse);									
 				trxInput.responseFormatType = (PAX_ResOutputFormat);
-                trxInput.turnOffMirrorMode = Convert.ToBoolean(PAX_TurnOffMirrorMode);
+                trxInput.turnOffMirrorMode = PAX_TurnOffMirrorMode;
                 trxInput.formatResponse = Convert.ToBoolean(PAX_FormatOutputResult);
 
 

@@ -1442,7 +1442,7 @@ namespace IXVOTEC.JAVA
 
                 /* Build Sing Filed */
                 data[length++] = 0x6F;
-                data[length++] = (byte)VAR_Cancel;
+                data[length++] = VAR_Cancel;
                 data[length++] = 0x08;
                 Array.Copy(signByte, 0, data, length, 8);
                 length += 8;
