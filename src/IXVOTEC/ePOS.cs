@@ -1234,10 +1234,6 @@ namespace IXVOTEC.IXVOTEC
             paxControlFlags.isFinalMessage = false;
             clearFields(fieldsToCheck);
 
-            string unixTime = string.Empty;
-            string hexReqLen = string.Empty;
-            string MacData = string.Empty;
-
             byte[] pSendBytes = new byte[1024];
             byte[] transArray = new byte[1024];
 
@@ -1851,10 +1847,9 @@ namespace IXVOTEC.IXVOTEC
 
                                 case "6F66":
                                     isFieldFound = true;
-                                    string isFinalMessagePax = hexString.ToString();
-                                    if (isFinalMessagePax == "00") paxControlFlags.isFinalMessage = true;
+                                    if (hexString == "00") paxControlFlags.isFinalMessage = true;
                                     else paxControlFlags.isFinalMessage = false;
-                                    writeOnLog("6F66", hexString, isFinalMessagePax);
+                                    writeOnLog("6F66", hexString, hexString);
                                     break;
 
                                 case "6F68":
@@ -2566,8 +2561,7 @@ namespace IXVOTEC.IXVOTEC
                     return isItEnd ? jsn : jsn + ",";
 
                 default:
-                    int size = 30;
-                    return key.PadRight(size, ' ') + ": " + value;
+                    return key.PadRight(30, ' ') + ": " + value;
             }
         }
 

@@ -2372,12 +2372,11 @@ namespace IXVOTEC.IXVOTEC
 									break;
 								case "6F66":
 									isFinalMessageFlag = true;
-									string data = receivedData;
-									if (data == "00")
+									if (receivedData == "00")
 										paxControlFlags.isFinalMessage = true;
 									else
 										paxControlFlags.isFinalMessage = false;
-									writeOnLog("6F66", receivedData, data);
+									writeOnLog("6F66", receivedData, receivedData);
 									break;
 
                                     case "6F68":
@@ -3292,23 +3291,11 @@ namespace IXVOTEC.IXVOTEC
 				if (string.IsNullOrEmpty(PAX_FormatOutputResult))
 					PAX_FormatOutputResult = "false";
 
-				string txnTimeout = string.Empty;
 				if (Convert.ToInt32(PAX_TxnTimeout) < 120)
-				{
-					txnTimeout = "120";
-					PAX_TxnTimeout = txnTimeout;
-				}
-				else
-					txnTimeout = PAX_TxnTimeout;
+					PAX_TxnTimeout = "120";
 
-				string ackTimeout = string.Empty;
 				if (Convert.ToInt32(PAX_ACKTimeout) < 30)
-				{
-					ackTimeout = "30";
-					PAX_ACKTimeout = ackTimeout;
-				}
-				else
-					ackTimeout = PAX_ACKTimeout;
+					PAX_ACKTimeout = "30";
 
 
 				RegistryHandler.SystemSettings trxInput = new RegistryHandler.SystemSettings();

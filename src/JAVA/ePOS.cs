@@ -1525,10 +1525,7 @@ namespace IXVOTEC.JAVA
             clearFields(fieldsToCheck);
 
             string temporaryValue = string.Empty;
-            string finalnSign = string.Empty;
-            string signD;
             byte[] transArray = new byte[1024];
-            byte[] finalTransArray = new byte[1024];
             writeOnLog("Core Function : " + requestedFunctionName);
             try
             {
@@ -1798,7 +1795,6 @@ namespace IXVOTEC.JAVA
                 string temporaryCalc = string.Empty;
                 string tagTrans = string.Empty;
                 string tagValue = string.Empty;
-                string tagValueDecoded = string.Empty;
                 string tempForResCode = string.Empty;
 
                 bool receivedTag66 = false;
@@ -2187,12 +2183,11 @@ namespace IXVOTEC.JAVA
                                     break;
                                 case "6F66":
                                     receivedTag66 = true;
-                                    var res = tagValue;
-                                    if (res == "00")
+                                    if (tagValue == "00")
                                         paxControlFlags.isFinalMessage = true;
                                     else
                                         paxControlFlags.isFinalMessage = false;
-                                    writeOnLog(tagTrans, tagValue, res);
+                                    writeOnLog(tagTrans, tagValue, tagValue);
                                     break;
                                 case "6F68":
                                     PAX_RefrenceNumber = encodeBytes(tagValue);
