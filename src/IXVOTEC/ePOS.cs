@@ -1534,7 +1534,7 @@ namespace IXVOTEC.IXVOTEC
                 string hexString = string.Empty;
                 string outData = string.Empty;
                 string unpackField = string.Empty;
-                string fullMessageToParse = string.Empty;
+                string signField = string.Empty;
                 bool isFieldFound = false;
 
                 writeOnLog("Unpacking received message");
@@ -1747,8 +1747,8 @@ namespace IXVOTEC.IXVOTEC
                                         PAX_Expiry = PAX_ExpiryDetail[PAX_ExpiryDetail.Count - 1];
                                     writeOnLog("6F39", hexString, PAX_Expiry); break;
 
-                                case "6F40": fullMessageToParse = hexString;
-                                    writeOnLog("6F40", hexString, fullMessageToParse); break;
+                                case "6F40": signField = hexString;
+                                    writeOnLog("6F40", hexString, signField); break;
 
                                 case "6F41": PAX_POS_Version = encodeBytes(hexString);
                                     writeOnLog("6F41", hexString, PAX_POS_Version); break;
@@ -1889,11 +1889,11 @@ namespace IXVOTEC.IXVOTEC
                     }
 
                     // ECR Send the response back to its AP
-                    if (fullMessageToParse.Length == 16)
+                    if (signField.Length == 16)
                     {
                         // Check SIGN-VALUE, compare if it is the same as PAX-DATA
-                        string Rx_macData = fullMessageToParse.Substring(8, 8);
-                        string sign = calculateSign(fullMessageToParse.Substring(0, 8));
+                        string Rx_macData = signField.Substring(8, 8);
+                        string sign = calculateSign(signField.Substring(0, 8));
 
                         if (sign.Substring(0, 8) != Rx_macData)
                         {

@@ -1098,10 +1098,10 @@ namespace IXVOTEC.IXVOTEC
 				serialPort.StopBits = SerialStopBits.One;
 				serialPort.DataWidth = SerialDataWidth.Eight;
 				serialPort.Open();
-				bool x = serialPort.IsConnected();
-				if (!x)
+				bool isOpen = serialPort.IsConnected();
+				if (!isOpen)
 					ePOSErrorMessage($"Unable to connect to port {RegistryHandler.dllSettings.comPortName}", true, reqFunName);
-				return (x);
+				return isOpen;
 			}
 			catch (Exception)
 			{
@@ -2027,8 +2027,8 @@ namespace IXVOTEC.IXVOTEC
 				string temp = string.Empty;
 				string receivedData = string.Empty;
 				string messageId = string.Empty;
-				string rspCode = string.Empty;
-				bool isFinalMessageFlag = false;
+				string signField = string.Empty;
+				bool receivedTag66 = false;
 
                 writeOnLog("Unpacking received message");
                 
@@ -2249,8 +2249,8 @@ namespace IXVOTEC.IXVOTEC
                                     writeOnLog("6F39", receivedData, PAX_Expiry);
 									break;
 								case "6F40":
-									rspCode = receivedData;
-									writeOnLog("6F40", receivedData, rspCode);
+									signField = receivedData;
+									writeOnLog("6F40", receivedData, signField);
 									break;
 								case "6F41":
 									PAX_POS_Version = encodeBytes(receivedData);
@@ -2371,7 +2371,7 @@ namespace IXVOTEC.IXVOTEC
                                     writeOnLog("6F65", receivedData, PAX_TotalAmount);
 									break;
 								case "6F66":
-									isFinalMessageFlag = true;
+									receivedTag66 = true;
 									if (receivedData == "00")
 										paxControlFlags.isFinalMessage = true;
 									else
@@ -2414,10 +2414,10 @@ namespace IXVOTEC.IXVOTEC
 						}
 					}
 
-					if (rspCode.Length == 16)
+					if (signField.Length == 16)
 					{
-						string signRecv = rspCode.Substring(8, 8);
-						string signSend = calculateSign(rspCode.Substring(0, 8));
+						string signRecv = signField.Substring(8, 8);
+						string signSend = calculateSign(signField.Substring(0, 8));
 						if (signSend.Substring(0, 8) != signRecv)
 						{
 							ePOSErrorMessage("INVALID SIGNATURE");
@@ -2429,7 +2429,7 @@ namespace IXVOTEC.IXVOTEC
 						ePOSErrorMessage("INVALID SIGNATURE");
 						return false;
 					}
-					if (!isFinalMessageFlag)
+					if (!receivedTag66)
 					{
 						paxControlFlags.isFinalMessage = true;
 					}
@@ -3298,27 +3298,27 @@ namespace IXVOTEC.IXVOTEC
 					PAX_ACKTimeout = "30";
 
 
-				RegistryHandler.SystemSettings trxInput = new RegistryHandler.SystemSettings();
-				trxInput.enableTraceLog = Convert.ToBoolean(PAX_LogCaptureFlag);
-				trxInput.enablebluetooth = PAX_EnableBluetooth;
-				trxInput.ackTimeout = Convert.ToInt32(PAX_ACKTimeout);
-				trxInput.txnTimeout = Convert.ToInt32(PAX_TxnTimeout);
-				trxInput.settlementTimeout = Convert.ToInt32(PAX_SettleTimeout);
-				trxInput.tracePath = (PAX_DataLogPath);
-				trxInput.comPortName = (PAX_ComPort);
-				trxInput.bluetoothDeviceName = (PAX_BluetoothDeviceInUse);									
-				trxInput.responseFormatType = (PAX_ResOutputFormat);
-                trxInput.turnOffMirrorMode = PAX_TurnOffMirrorMode;
-                trxInput.formatResponse = Convert.ToBoolean(PAX_FormatOutputResult);
+				RegistryHandler.SystemSettings settings = new RegistryHandler.SystemSettings();
+				settings.enableTraceLog = Convert.ToBoolean(PAX_LogCaptureFlag);
+				settings.enablebluetooth = PAX_EnableBluetooth;
+				settings.ackTimeout = Convert.ToInt32(PAX_ACKTimeout);
+				settings.txnTimeout = Convert.ToInt32(PAX_TxnTimeout);
+				settings.settlementTimeout = Convert.ToInt32(PAX_SettleTimeout);
+				settings.tracePath = (PAX_DataLogPath);
+				settings.comPortName = (PAX_ComPort);
+				settings.bluetoothDeviceName = (PAX_BluetoothDeviceInUse);									
+				settings.responseFormatType = (PAX_ResOutputFormat);
+                settings.turnOffMirrorMode = PAX_TurnOffMirrorMode;
+                settings.formatResponse = Convert.ToBoolean(PAX_FormatOutputResult);
 
 
 
 
-				bool readRegFlag = RegistryHandler.saveRegistryValues(trxInput);
-				if (readRegFlag)
+				bool saved = RegistryHandler.saveRegistryValues(settings);
+				if (saved)
 					ePOSErrorMessage("Successfully Processed !!!", false);
 
-				return readRegFlag;
+				return saved;
 			}
 			catch (Exception ex)
 			{

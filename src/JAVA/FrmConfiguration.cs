@@ -44,7 +44,7 @@ namespace IXVOTEC.JAVA
         /// The function , returns the function values to POS.
         /// </summary>
         /// <returns> void </returns>
-        void FunReturn()
+        void returnValuesToPOS()
         {
             ePOS.PAX_ComPort = cmbComPort.Text;
             ePOS.PAX_ACKTimeout = txtAckTimeout.Text;
@@ -119,7 +119,7 @@ namespace IXVOTEC.JAVA
             }
 
             
-            FunReturn();
+            returnValuesToPOS();
             DialogResult = DialogResult.OK;
             Close();
         }

@@ -2219,9 +2219,9 @@ namespace IXVOTEC.JAVA
                     /* check sign */
                     if (tempForResCode.Length == 16)
                     {
-                        var txd = tempForResCode.Substring(8, 8);
-                        string downloadStsSign = calculateSign(tempForResCode.Substring(0, 8));
-                        if (downloadStsSign.Substring(0, 8) != txd)
+                        var receivedSign = tempForResCode.Substring(8, 8);
+                        string calculatedSign = calculateSign(tempForResCode.Substring(0, 8));
+                        if (calculatedSign.Substring(0, 8) != receivedSign)
                         {
                             ePOSErrorMessage("INVALID SIGNATURE");
                             return false;
@@ -2588,7 +2588,7 @@ namespace IXVOTEC.JAVA
 
         private static int getSystemUSBDevices(ref string[] Ports)
         {
-            int x = 0;
+            int count = 0;
             string m_visibleName = string.Empty;
             try
             {
@@ -2605,15 +2605,15 @@ namespace IXVOTEC.JAVA
                 {
                     m_visibleName = Convert.ToString(device.GetPropertyValue("Name"));
                     int COMplace = m_visibleName.IndexOf("COM");
-                    Ports[x] = m_visibleName.Substring(COMplace, m_visibleName.Length - 1 - COMplace);
-                    x++;
-                    if (x > 9)
+                    Ports[count] = m_visibleName.Substring(COMplace, m_visibleName.Length - 1 - COMplace);
+                    count++;
+                    if (count > 9)
                     {
                         break;
                     }
                 }
                 deviceCollection.Dispose();
-                return x;
+                return count;
             }
             catch (Exception ex)
             {
@@ -2624,10 +2624,10 @@ namespace IXVOTEC.JAVA
 
         private static bool getPaxSerialPort()
         {
-            string[] StringArray = new string[10];
-            int len = getSystemUSBDevices(ref StringArray);
+            string[] availablePorts = new string[10];
+            int numberOfPorts = getSystemUSBDevices(ref availablePorts);
 
-            if (len == -1)
+            if (numberOfPorts == -1)
             {
                 writeOnLog("Number of available ports is zero, exit function");
                 return false;
@@ -2635,8 +2635,8 @@ namespace IXVOTEC.JAVA
 
             
 
-            writeOnLog("Port found, port in use will be " + StringArray[0]);
-            PAX_ComPort = StringArray[0];
+            writeOnLog("Port found, port in use will be " + availablePorts[0]);
+            PAX_ComPort = availablePorts[0];
             return true;
         }
         private static string reformatXML(string value)
