@@ -2740,8 +2740,8 @@ namespace IXVOTEC.IXVOTEC
 
                                 handleFormatData(sb, buildTag(responseType, "Description", PAX_CardNameList[i]));
                                 handleFormatData(sb, buildTag(responseType, "Debit", PAX_TotalAmountSummary[index]));
-                                handleFormatData(sb, buildTag(responseType, "Credit", PAX_TotalAmountSummary[(index) + 1]));
-                                handleFormatData(sb, buildTag(responseType, "NetTotal", PAX_TotalAmountSummary[(index) + 2], true));
+                                handleFormatData(sb, buildTag(responseType, "Credit", PAX_TotalAmountSummary[index + 1]));
+                                handleFormatData(sb, buildTag(responseType, "NetTotal", PAX_TotalAmountSummary[index + 2], true));
 
                                 switch (responseType)
                                 {

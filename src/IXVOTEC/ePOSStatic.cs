@@ -858,7 +858,7 @@ namespace IXVOTEC.IXVOTEC
 			if (string.IsNullOrEmpty(PAX_ActionCode))
 				PAX_ActionCode = isError ? "2" : "1";
 			PAX_ResponseMsg = generalErrorMessage;
-			string writeToLog = (string.IsNullOrEmpty(funName)) ? generalErrorMessage : funName + " : " + generalErrorMessage;
+			string writeToLog = string.IsNullOrEmpty(funName) ? generalErrorMessage : funName + " : " + generalErrorMessage;
 			if (!string.IsNullOrEmpty(fullError))
 				writeToLog += " : " + fullError;
 			writeOnLog(writeToLog, isError);
@@ -908,7 +908,7 @@ namespace IXVOTEC.IXVOTEC
 		{
 			int outVar = 0;
 
-			return (int.TryParse(value, out outVar));
+			return int.TryParse(value, out outVar);
 		}
 		private static string insertDecimal(string value, string decValue)
 		{
@@ -983,7 +983,7 @@ namespace IXVOTEC.IXVOTEC
 					return lrc;
 				for (int i = 0; i < Length; i++)
 				{
-					lrc ^= (Rx[i]);
+					lrc ^= Rx[i];
 				}
 				return lrc;
 			}
@@ -1801,7 +1801,7 @@ namespace IXVOTEC.IXVOTEC
 				try
 				{
 
-					if (!(isAllRequiredFieldsOk(fieldsToCheck)))
+					if (!isAllRequiredFieldsOk(fieldsToCheck))
 					{
 						writeOnLog("Some required fields are missing, function will exit",true);
 						paxControlFlags.transInProcess = false;
@@ -1812,7 +1812,7 @@ namespace IXVOTEC.IXVOTEC
 						writeOnLog("All required fields are ok, proceed with the request");
 						if (!RegistryHandler.dllSettings.enablebluetooth)
 						{
-							if (!(openPort(requestedFunctionName)))
+							if (!openPort(requestedFunctionName))
 							{
 								paxControlFlags.transInProcess = false;
 								return false;
@@ -2515,185 +2515,185 @@ namespace IXVOTEC.IXVOTEC
 			try
 			{
 				if (VAR_ePosInvoice == I)
-					PAX_ePosInvoice = (Data);
+					PAX_ePosInvoice = Data;
 
 				if (VAR_TxnAmount == I)
-					PAX_TxnAmount = (Data);
+					PAX_TxnAmount = Data;
 
 				if (VAR_ExtraAmount == I)
-					PAX_ExtraAmount = (Data);
+					PAX_ExtraAmount = Data;
 
 				if (VAR_CardholderName == I)
-					PAX_CardholderName = (Data);
+					PAX_CardholderName = Data;
 
 				if (VAR_CardNumber == I)
-					PAX_CardNumber = (Data);
+					PAX_CardNumber = Data;
 
 				if (VAR_PosInvoice == I)
-					PAX_PosInvoice = (Data);
+					PAX_PosInvoice = Data;
 
 				if (VAR_CardName == I)
-					PAX_CardName = (Data);
+					PAX_CardName = Data;
 
 				if (VAR_EntryMode == I)
-					PAX_EntryMode = (Data);
+					PAX_EntryMode = Data;
 
 				if (VAR_SignRequired == I)
-					PAX_SignRequired = (Data);
+					PAX_SignRequired = Data;
 
 				if (VAR_ActionCode == I)
-					PAX_ActionCode = (Data);
+					PAX_ActionCode = Data;
 
 				if (VAR_ResponseMsg == I)
-					PAX_ResponseMsg = (Data);
+					PAX_ResponseMsg = Data;
 
 				if (VAR_AuthCode == I)
-					PAX_AuthCode = (Data);
+					PAX_AuthCode = Data;
 
 				if (VAR_TxnDateTime == I)
-					PAX_TxnDateTime = (Data);
+					PAX_TxnDateTime = Data;
 
 				if (VAR_EmvLabel == I)
-					PAX_EmvLabel = (Data);
+					PAX_EmvLabel = Data;
 
 				if (VAR_EmvAid == I)
-					PAX_EmvAid = (Data);
+					PAX_EmvAid = Data;
 
 				if (VAR_EmvTVR == I)
-					PAX_EmvTVR = (Data);
+					PAX_EmvTVR = Data;
 
 				if (VAR_EmvTSI == I)
-					PAX_EmvTSI = (Data);
+					PAX_EmvTSI = Data;
 
 				if (VAR_EmvAC == I)
-					PAX_EmvAC = (Data);
+					PAX_EmvAC = Data;
 
 				if (VAR_TotalDbCount == I)
-					PAX_TotalDbCount = (Data);
+					PAX_TotalDbCount = Data;
 
 				if (VAR_TotalCrCount == I)
-					PAX_TotalCrCount = (Data);
+					PAX_TotalCrCount = Data;
 
 				if (VAR_TotalDbAmount == I)
-					PAX_TotalDbAmount = (Data);
+					PAX_TotalDbAmount = Data;
 
 				if (VAR_TotalCrAmount == I)
-					PAX_TotalCrAmount = (Data);
+					PAX_TotalCrAmount = Data;
 
 				if (VAR_RRN == I)
-					PAX_RRN = (Data);
+					PAX_RRN = Data;
 
 				if (VAR_TID == I)
-					PAX_TID = (Data);
+					PAX_TID = Data;
 
 				if (VAR_Batch == I)
-					PAX_Batch = (Data);
+					PAX_Batch = Data;
 
 				if (VAR_MID == I)
-					PAX_MID = (Data);
+					PAX_MID = Data;
 
 				if (VAR_CHCurr == I)
-					PAX_CHCurr = (Data);
+					PAX_CHCurr = Data;
 
 				if (VAR_CHCurrExp == I)
-					PAX_CHCurrExp = (Data);
+					PAX_CHCurrExp = Data;
 
 				if (VAR_CHAmount == I)
-					PAX_CHAmount = (Data);
+					PAX_CHAmount = Data;
 
 				if (VAR_CHExchange == I)
-					PAX_CHExchange = (Data);
+					PAX_CHExchange = Data;
 
 				if (VAR_CHMarkup == I)
-					PAX_CHMarkup = (Data);
+					PAX_CHMarkup = Data;
 
 				if (VAR_FunctionCode == I)
-					PAX_FunctionCode = (Data);
+					PAX_FunctionCode = Data;
 
 				if (VAR_GenericField1 == I)
-					PAX_GenericField1 = (Data);
+					PAX_GenericField1 = Data;
 
 				if (VAR_GenericField2 == I)
-					PAX_GenericField2 = (Data);
+					PAX_GenericField2 = Data;
 
 				if (VAR_GenericField3 == I)
-					PAX_GenericField3 = (Data);
+					PAX_GenericField3 = Data;
 
 				if (VAR_GenericField4 == I)
-					PAX_GenericField4 = (Data);
+					PAX_GenericField4 = Data;
 
 				if (VAR_GenericField5 == I)
-					PAX_GenericField5 = (Data);
+					PAX_GenericField5 = Data;
 
 				if (VAR_Version == I)
-					PAX_Version = (Data);
+					PAX_Version = Data;
 
 				if (VAR_Expiry == I)
-					PAX_Expiry = (Data);
+					PAX_Expiry = Data;
 
 				if (VAR_POS_Version == I)
-					PAX_POS_Version = (Data);
+					PAX_POS_Version = Data;
 
 				if (VAR_OS_Version == I)
-					PAX_OS_Version = (Data);
+					PAX_OS_Version = Data;
 
 				if (VAR_EMV_Version == I)
-					PAX_EMV_Version = (Data);
+					PAX_EMV_Version = Data;
 
 				if (VAR_TerminalIndex == I)
-					PAX_TerminalIndex = (Data);
+					PAX_TerminalIndex = Data;
 
 				if (VAR_ActivityType == I)
-					PAX_ActivityType = (Data);
+					PAX_ActivityType = Data;
 
 				if (VAR_SchemeType == I)
-					PAX_SchemeType = (Data);
+					PAX_SchemeType = Data;
 
 				if (VAR_UniqueNum == I)
-					PAX_UniqueNum = (Data);
+					PAX_UniqueNum = Data;
 
 				if (VAR_OrgUniqueNum == I)
-					PAX_OrgUniqueNum = (Data);
+					PAX_OrgUniqueNum = Data;
 
 				if (VAR_AddData == I)
-					PAX_AddData = (Data);
+					PAX_AddData = Data;
 
 				if (VAR_ComPort == I)
-					PAX_ComPort = (Data);
+					PAX_ComPort = Data;
 
 				if (VAR_ACKTimeout == I)
-					PAX_ACKTimeout = (Data);
+					PAX_ACKTimeout = Data;
 
 				if (VAR_TxnTimeout == I)
-					PAX_TxnTimeout = (Data);
+					PAX_TxnTimeout = Data;
 
 				if (VAR_SettleTimeout == I)
-					PAX_SettleTimeout = (Data);
+					PAX_SettleTimeout = Data;
 
 				if (VAR_DataLogPath == I)
-					PAX_DataLogPath = (Data);
+					PAX_DataLogPath = Data;
 
 				if (VAR_LogCaptureFlag == I)
-					PAX_LogCaptureFlag = (Data);
+					PAX_LogCaptureFlag = Data;
 
 				if (VAR_OutputFormat == I)
-					PAX_ResOutputFormat = (Data);
+					PAX_ResOutputFormat = Data;
 
 				if (VAR_FormatOutput == I)
-					PAX_FormatOutputResult = (Data);
+					PAX_FormatOutputResult = Data;
 
 
                 if (VAR_MerchantId == I)
-                    PAX_MerchantId = (Data);
+                    PAX_MerchantId = Data;
 
                 if (VAR_ReqEntryMode == I)
-                    PAX_ReqEntryMode = (Data);
+                    PAX_ReqEntryMode = Data;
 
                 if (VAR_RefrenceNumber == I)
-                    PAX_RefrenceNumber = (Data);
+                    PAX_RefrenceNumber = Data;
 
                 if (VAR_OrderId == I)
-                    PAX_OrderId = (Data);
+                    PAX_OrderId = Data;
 
 
                 return true;
@@ -3304,10 +3304,10 @@ namespace IXVOTEC.IXVOTEC
 				settings.ackTimeout = Convert.ToInt32(PAX_ACKTimeout);
 				settings.txnTimeout = Convert.ToInt32(PAX_TxnTimeout);
 				settings.settlementTimeout = Convert.ToInt32(PAX_SettleTimeout);
-				settings.tracePath = (PAX_DataLogPath);
-				settings.comPortName = (PAX_ComPort);
-				settings.bluetoothDeviceName = (PAX_BluetoothDeviceInUse);									
-				settings.responseFormatType = (PAX_ResOutputFormat);
+				settings.tracePath = PAX_DataLogPath;
+				settings.comPortName = PAX_ComPort;
+				settings.bluetoothDeviceName = PAX_BluetoothDeviceInUse;									
+				settings.responseFormatType = PAX_ResOutputFormat;
                 settings.turnOffMirrorMode = PAX_TurnOffMirrorMode;
                 settings.formatResponse = Convert.ToBoolean(PAX_FormatOutputResult);
 
