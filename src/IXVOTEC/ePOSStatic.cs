@@ -2917,23 +2917,23 @@ namespace IXVOTEC.IXVOTEC
 			else
 			{
 				writeOnLog("Key found, loading values from it");
-				int rullRangeLen = 18;
+				int padLength = 18;
 				writeOnLog("Clearing");
-				writeOnLog("Log Path".PadRight(rullRangeLen) + ": " + RegistryHandler.dllSettings.tracePath);
-				writeOnLog("Ack Timeout".PadRight(rullRangeLen) + ": " + RegistryHandler.dllSettings.ackTimeout.ToString());
-				writeOnLog("Txn Timeout".PadRight(rullRangeLen) + ": " + RegistryHandler.dllSettings.txnTimeout.ToString());
-				writeOnLog("Set Timeout".PadRight(rullRangeLen) + ": " + RegistryHandler.dllSettings.settlementTimeout.ToString());
-				writeOnLog("COM Port".PadRight(rullRangeLen) + ": " + RegistryHandler.dllSettings.comPortName);
-				writeOnLog("Trace Enabled".PadRight(rullRangeLen) + ": " + RegistryHandler.dllSettings.enableTraceLog.ToString());
-				writeOnLog("Output Format".PadRight(rullRangeLen) + ": " + RegistryHandler.dllSettings.responseFormatType);
+				writeOnLog("Log Path".PadRight(padLength) + ": " + RegistryHandler.dllSettings.tracePath);
+				writeOnLog("Ack Timeout".PadRight(padLength) + ": " + RegistryHandler.dllSettings.ackTimeout.ToString());
+				writeOnLog("Txn Timeout".PadRight(padLength) + ": " + RegistryHandler.dllSettings.txnTimeout.ToString());
+				writeOnLog("Set Timeout".PadRight(padLength) + ": " + RegistryHandler.dllSettings.settlementTimeout.ToString());
+				writeOnLog("COM Port".PadRight(padLength) + ": " + RegistryHandler.dllSettings.comPortName);
+				writeOnLog("Trace Enabled".PadRight(padLength) + ": " + RegistryHandler.dllSettings.enableTraceLog.ToString());
+				writeOnLog("Output Format".PadRight(padLength) + ": " + RegistryHandler.dllSettings.responseFormatType);
 
-				writeOnLog("Bluetooth Enabled".PadRight(rullRangeLen) + ": " + RegistryHandler.dllSettings.enablebluetooth.ToString());
-				writeOnLog("Bluetooth device".PadRight(rullRangeLen) + ": " + RegistryHandler.dllSettings.bluetoothDeviceName);
+				writeOnLog("Bluetooth Enabled".PadRight(padLength) + ": " + RegistryHandler.dllSettings.enablebluetooth.ToString());
+				writeOnLog("Bluetooth device".PadRight(padLength) + ": " + RegistryHandler.dllSettings.bluetoothDeviceName);
 
-				writeOnLog("Turn off Mirror Mode".PadRight(rullRangeLen) + ": " + RegistryHandler.dllSettings.turnOffMirrorMode.ToString());
+				writeOnLog("Turn off Mirror Mode".PadRight(padLength) + ": " + RegistryHandler.dllSettings.turnOffMirrorMode.ToString());
 
 
-				writeOnLog("Format Response".PadRight(rullRangeLen) + ": " + RegistryHandler.dllSettings.formatResponse.ToString());
+				writeOnLog("Format Response".PadRight(padLength) + ": " + RegistryHandler.dllSettings.formatResponse.ToString());
 
 			}
 
