@@ -2660,7 +2660,7 @@ namespace IXVOTEC.JAVA
                     return true;
                 }
 
-                bool retString;
+                bool isOpen;
                 if (!SerialPort.IsCommPortAvailable(RegistryHandler.dllSettings.comPortName))
                 {
                     ePOSErrorMessage("COM port" + (RegistryHandler.dllSettings.comPortName != null ? " (" + RegistryHandler.dllSettings.comPortName + ")" : "") + " not available", true, "Open Connection");
@@ -2675,12 +2675,12 @@ namespace IXVOTEC.JAVA
                 serialPort.DataWidth = SerialDataWidth.Eight;
                 serialPort.Open();
 
-                retString = serialPort.IsConnected();
+                isOpen = serialPort.IsConnected();
 
-                if (!retString)
+                if (!isOpen)
                     ePOSErrorMessage("Unable to connect to port " + RegistryHandler.dllSettings.comPortName, true, reqFunName);
 
-                return retString;
+                return isOpen;
             }
             catch (Exception) { return false; }
         }
