@@ -2520,7 +2520,7 @@ namespace IXVOTEC.IXVOTEC
 
         private void SerialPort_LineStatusChanged(object sender, LineStatusEventArgs e)
         {
-            if (e.LineStatus == 0)
+            if (e.LineStatus == SerialPortLineStatus.None)
                 paxControlFlags.isDisconnected = true;
             else
                 paxControlFlags.isDisconnected = false;

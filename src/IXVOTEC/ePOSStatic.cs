@@ -1177,7 +1177,7 @@ namespace IXVOTEC.IXVOTEC
 		}
 		private static void SerialPort_LineStatusChanged(object sender, LineStatusEventArgs e)
 		{
-			if (e.LineStatus == 0L)
+			if (e.LineStatus == SerialPortLineStatus.None)
 				paxControlFlags.isDisconnected = true;
 			else
 				paxControlFlags.isDisconnected = false;
