@@ -2779,8 +2779,7 @@ namespace IXVOTEC.JAVA
                     return isItEnd ? jsonBuilder : jsonBuilder + ",";
 
                 default:
-                    int length = 30;
-                    return key.PadRight(length, ' ') + ": " + value;
+                    return key.PadRight(30, ' ') + ": " + value;
             }
         }
 
