@@ -1272,7 +1272,7 @@ namespace IXVOTEC.IXVOTEC
 
                 buildTransactionRequestHeader(ref iStartLocation, transArray, tranRequiredCode);
 
-                string localVariable = string.Empty;
+                string fieldValue = string.Empty;
                 foreach (RequiredFielsStruct req in fieldsToCheck)
                 {
 
@@ -1283,14 +1283,14 @@ namespace IXVOTEC.IXVOTEC
                             break;
 
                         case RequiredFields.amount:
-                            localVariable = PAX_TxnAmount.Trim().PadLeft(12, '0');
-                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_TxnAmount, localVariable, false, true);
+                            fieldValue = PAX_TxnAmount.Trim().PadLeft(12, '0');
+                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_TxnAmount, fieldValue, false, true);
                             break;
 
                         case RequiredFields.extraAmount:
                             if (string.IsNullOrEmpty(PAX_ExtraAmount)) continue;
-                            localVariable = PAX_ExtraAmount.Trim().PadLeft(12, '0');
-                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_ExtraAmount, localVariable, false, true);
+                            fieldValue = PAX_ExtraAmount.Trim().PadLeft(12, '0');
+                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_ExtraAmount, fieldValue, false, true);
                             break;
 
                         case RequiredFields.terminalIndex:
@@ -1299,14 +1299,14 @@ namespace IXVOTEC.IXVOTEC
 
                         case RequiredFields.rrn:
                             if (string.IsNullOrEmpty(PAX_RRN)) continue;
-                            localVariable = PAX_RRN.Trim().PadLeft(12, '0');
+                            fieldValue = PAX_RRN.Trim().PadLeft(12, '0');
                             buildTransactionRequestFields(ref iStartLocation, transArray, VAR_RRN, PAX_RRN);
                             break;
 
                         case RequiredFields.terminalInvoice:
                             if (string.IsNullOrEmpty(PAX_PosInvoice)) continue;
-                            localVariable = PAX_PosInvoice.Trim().PadLeft(6, '0');
-                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_PosInvoice, localVariable, false, true);
+                            fieldValue = PAX_PosInvoice.Trim().PadLeft(6, '0');
+                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_PosInvoice, fieldValue, false, true);
                             break;
 
                         case RequiredFields.additionalData:
@@ -1342,19 +1342,19 @@ namespace IXVOTEC.IXVOTEC
                             break;
 
                         case RequiredFields.cardNumber:
-                            localVariable = PAX_CardNumber.Trim();
-                            if (localVariable.Length % 2 == 1) localVariable = localVariable.PadLeft(localVariable.Length + 1, '0');
+                            fieldValue = PAX_CardNumber.Trim();
+                            if (fieldValue.Length % 2 == 1) fieldValue = fieldValue.PadLeft(fieldValue.Length + 1, '0');
 
-                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_CardNumber, localVariable, false, true);
+                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_CardNumber, fieldValue, false, true);
                             break;
 
                         case RequiredFields.expiryDate:
-                            localVariable = PAX_Expiry.Trim();
-                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_Expiry, localVariable, false, true);
+                            fieldValue = PAX_Expiry.Trim();
+                            buildTransactionRequestFields(ref iStartLocation, transArray, VAR_Expiry, fieldValue, false, true);
                             break;
 
                         case RequiredFields.authCode:
-                            localVariable = PAX_AuthCode.Trim().PadLeft(6, '0');
+                            fieldValue = PAX_AuthCode.Trim().PadLeft(6, '0');
                             buildTransactionRequestFields(ref iStartLocation, transArray, VAR_AuthCode, PAX_AuthCode);
                             break;
 
