@@ -81,6 +81,9 @@ namespace ZylSoft.Serial
 
         int handle = -1;
         Thread reader;
+        // Taken around a write and its Sent, and by the reader before it raises Received,
+        // so that Sent for a write comes before Received for an answer to it.
+        readonly object eventOrder = new object();
         bool disposed;
 
         public event EventHandler<DataEventArgs> Received;
@@ -146,8 +149,11 @@ namespace ZylSoft.Serial
         public void SendByteArray(byte[] buffer)
         {
             if (!IsConnected()) throw new IOException("Port not open");
-            write(handle, buffer, (IntPtr)buffer.Length);
-            Sent?.Invoke(this, new DataEventArgs(buffer));
+            lock (eventOrder)
+            {
+                write(handle, buffer, (IntPtr)buffer.Length);
+                Sent?.Invoke(this, new DataEventArgs(buffer));
+            }
         }
 
         public void ClearInputBuffer()
@@ -181,7 +187,7 @@ namespace ZylSoft.Serial
                 }
                 byte[] data = new byte[count];
                 Array.Copy(buffer, data, count);
-                Received?.Invoke(this, new DataEventArgs(data));
+                lock (eventOrder) Received?.Invoke(this, new DataEventArgs(data));
             }
         }
     }
